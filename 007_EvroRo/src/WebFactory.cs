@@ -1,0 +1,143 @@
+using System;
+using System.Windows.Controls;
+using Galtalio.Desktop.Utils;
+
+namespace EvroRo
+{
+
+
+    class WebFactory
+    {
+
+        #region Get Instance of Class
+        private static volatile WebFactory _instance;
+        private static object _syncRoot = new object();
+        public static WebFactory Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    lock (_syncRoot)
+                    {
+                        if (_instance == null)
+                            _instance = new WebFactory();
+                    }
+                }
+                return _instance;
+            }
+        }
+
+        public static void Destroy()
+        {
+            if (_instance != null)
+                _instance.destroy();
+            _instance = null;
+        }
+        #endregion
+
+        private Cassini.Server _cassini;
+        private ScriptingObjectEX _scriptWrap;
+
+        private string _url;
+        private int _port;
+        private string _path;
+
+
+        //--------------------------------
+        private WebFactory()
+        {
+            startCassini();
+            _scriptWrap = new ScriptingObjectEX();
+            _scriptWrap.SCORMService = ScormFactory.Instance.ScormRteService1;
+        }
+
+        //--------------------------
+        private void startCassini()
+        {
+            _port = Convert.ToInt32(System.Configuration.ConfigurationSettings.AppSettings["weblisten_port"].ToString());
+
+            _path = PathHelper.GetPathByKey("content");
+         
+            _cassini = new Cassini.Server(_port, "/", _path);
+            _cassini.dbContent = new Cassini.DBContent();
+
+            _cassini.Start();
+            _port = _cassini.Port;
+            _url = "http://localhost:" + _port;
+        }
+
+        //---------------------------
+        public string URL
+        {
+            get
+            {
+                return _url;
+            }
+        }
+        public int Port
+        {
+            get { return _port; }
+        }
+
+        public string Path
+        {
+            get
+            {
+                return _path;
+            }
+        }
+        public Cassini.Server Cassini
+        {
+            get
+            {
+                return _cassini;
+            }
+        }
+
+        public void CassiniRestart()
+        {
+            if (_cassini != null)
+            {
+                _cassini.dbContent.CloseDBConn();
+                _cassini.Stop();
+                _cassini = null;
+            }
+            startCassini();
+        }
+     
+        
+        public ScriptingObjectEX ScriptingObject
+        {
+            get
+            {
+                return (_scriptWrap);
+            }
+        }
+        //-----------
+        public WebBrowser NewWpfWebBrowser()
+        {
+            WebBrowser wb = new WebBrowser();
+
+            wb.ObjectForScripting = _scriptWrap;
+
+            return wb;
+        }
+
+        //---------------------------
+        protected void destroy()
+        {
+            if (_cassini != null)
+            {
+                _cassini.dbContent.CloseDBConn();
+                _cassini.Stop();
+                _cassini = null;
+            }
+            if (_scriptWrap != null)
+            {
+                _scriptWrap.SCORMService = null;
+                _scriptWrap = null;
+            }
+        }
+    }
+}
