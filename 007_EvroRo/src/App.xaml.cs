@@ -66,6 +66,8 @@ namespace EvroRo
                         "Already Running", MessageBoxButton.OK, MessageBoxImage.Information);
           // close the application
           this.Shutdown();
+          this.StartupUri = null;
+          return;
         }
 
         // Log file name

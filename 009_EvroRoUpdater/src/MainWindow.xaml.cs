@@ -154,11 +154,14 @@ namespace EvroRo.Updater
                         continue;
                     }
 
+                    // Only a finished download can be installed.
+                    if (job.State != EJobState.Transferred) { continue; }
+
                     if (job.PackageType == EPackageType.BadgeWindowsUpdate) { badgehigherfound = true; }
 
                     ListBoxItem itemContainer = createUpdateTransferJobItem(job);
                     lstUpdates.Items.Add(itemContainer);
-                    Jobs.Add(job.PackageUID, job);
+                    Jobs.Add(job.ProductUID.Value, job);
                 }
             }
             // Flush job delete marks
@@ -227,6 +230,7 @@ namespace EvroRo.Updater
         }
         private void installUpdates()
         {
+            bool closeAfterInstall = false;
             try
             {
                 // Show the status indicator while installing.
@@ -264,7 +268,7 @@ namespace EvroRo.Updater
                             // specify /S (silent install) argument
                             // to the installer.
                             Process.Start(psi);
-                            this.Close();
+                            closeAfterInstall = true;
                         }
                         else
                         {
@@ -303,6 +307,7 @@ namespace EvroRo.Updater
                 btnCancel.IsEnabled = true;
                 btnLaunchCTV.IsEnabled = true;
             }
+            if (closeAfterInstall) { this.Close(); }
         }
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
