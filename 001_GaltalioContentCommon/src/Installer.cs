@@ -208,7 +208,7 @@ namespace Galtalio.Content.Common
                     "Values ( @ModuleUID, @Name, @Description, @URL, @Duration, @ExpirationDays, @ProductID, @SupervisorID )";
 
             // Stays 0 when no administrator exists, since min(UserID) over no rows gives one row
-            // containing DBNull, which converts to 0.
+            // containing DBNull.
             int adminID = 0;
 
             string sqlAdminSelect = "Select min(UserID) From Permission Join Role on Role.RoleID = Permission.RoleID Where Role.Name = @AdminRole";
@@ -217,7 +217,7 @@ namespace Galtalio.Content.Common
             adminRoleHash.Add("AdminRole", "Administrator"); 
             ArrayList adminResults = _helper.TableSelect(sqlAdminSelect, adminRoleHash);
 
-            if (adminResults.Count > 0)
+            if (adminResults.Count > 0 && !(((object[])adminResults[0])[0] is DBNull))
             {
                 adminID = Convert.ToInt32(((object[])adminResults[0])[0]);
             }

@@ -1,5 +1,4 @@
 using System;
-using Galtalio.Services.Content.Provider;
 using System.Data.SqlClient;
 
 namespace Galtalio.Services.Content.Service

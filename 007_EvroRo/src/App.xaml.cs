@@ -159,8 +159,8 @@ namespace EvroRo
               // This relies on the numeric order of the LICENSESTATUS and STATUS values: it
               // selects products with an activated or higher license and a content status at or
               // below install-partial.
-              if ((int)element.ContentLicenseStatus >= (int)LICENSESTATUS.CONTENTLICENSE_STATUS_ACTIVATED &&
-                  (int)element.ContentStatus <= (int)STATUS.CONTENT_STATUS_INSTALL_PARTIAL)
+              if ((int)element.ContentLicenseStatus >= (int)ContentLicenseStatus.Activated &&
+                  (int)element.ContentStatus <= (int)ContentStatus.Initialized)
               {
                 // interface to iterate over list of licensors
                 ILicensable productLicensor = contentMgr.ProductContentLicensor.LicensingByProduct(element.ProductUID);

@@ -166,7 +166,7 @@ namespace EvroRo.Update.Client
                 if (!continueInstall)
                 {
                     path = Path.GetFullPath(this.ManifestRoot);
-                    if ((instComponent.Path != null) && (instComponent.Path != ""))
+                    if ((instComponent != null) && (instComponent.Path != null) && (instComponent.Path != ""))
                     {
 
                         if (instComponent.Path.StartsWith(@"\"))
@@ -340,8 +340,11 @@ namespace EvroRo.Update.Client
                             break;
                     }
 
-                    instComponent.Version = drComponent.VersionB;
-                    instComponent.InstallationDate = DateTime.Now;
+                    if (instComponent != null)
+                    {
+                        instComponent.Version = drComponent.VersionB;
+                        instComponent.InstallationDate = DateTime.Now;
+                    }
 
                     drComponent.ComponentState = "INSTALLED";
                     DataMgr.Instance.UpdateClientDataSet_Update(ds);
@@ -399,8 +402,8 @@ namespace EvroRo.Update.Client
                     Directory.CreateDirectory(backupFolder);
                 }
 
-                // back up the existing InstallationManfiest.xml
-                File.Copy(ManifestRoot + @"\InstallationManifest.xml", backupFolder + @"\InstallationManifest.xml", true);
+                // back up the existing Manifest.xml
+                File.Copy(ManifestRoot + @"\Manifest.xml", backupFolder + @"\Manifest.xml", true);
 
                 int progress = 0;
                 int progressMax = ds.JobComponent.Count + ds.ComponentResource.Count;

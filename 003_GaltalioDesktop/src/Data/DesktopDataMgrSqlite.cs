@@ -732,11 +732,8 @@ namespace Galtalio.Desktop.Data
         {
             using (SQLiteCommand myCommand = new SQLiteCommand())
             {
-                // Both bounds are inclusive, and the comparison is only true when start is on or
-                // after end, so callers pass the later date as start and the earlier one as end.
-                // For example, a start of the 31st and an end of the 1st returns the whole month,
-                // while a start of the 1st and an end of the 31st returns nothing.
-                myCommand.CommandText = "Select * From SessionResultsTrainingRecordsView Where ApplicableDate <= @Start and ApplicableDate >= @End;";
+                // Both bounds are inclusive.
+                myCommand.CommandText = "Select * From SessionResultsTrainingRecordsView Where ApplicableDate >= @Start and ApplicableDate <= @End;";
                 myCommand.CommandType = CommandType.Text;
 
                 myCommand.Parameters.AddWithValue("@Start", start);

@@ -377,7 +377,7 @@ namespace Galtalio.Desktop.SCORM.Data
 
         cmd.Parameters.AddWithValue("@SessionID", session.SessionID);
         cmd.Parameters.AddWithValue("@LessonStatus", lessonStatus);
-        cmd.Parameters.AddWithValue("@TimeSpent", timespent.Minutes.ToString());
+        cmd.Parameters.AddWithValue("@TimeSpent", ((int)timespent.TotalMinutes).ToString());
         cmd.Parameters.AddWithValue("@IsComplete", session.IsComplete);
 
         // Only incomplete sessions keep their XML. A completed row holds a single space, which
@@ -467,7 +467,7 @@ namespace Galtalio.Desktop.SCORM.Data
         TimeSpan timespent = TimeSpan.Parse(pst);
 
         cmd.Parameters.AddWithValue("@SessionID", session.SessionID);
-        cmd.Parameters.AddWithValue("@ElapsedTime", timespent.Minutes.ToString());
+        cmd.Parameters.AddWithValue("@ElapsedTime", ((int)timespent.TotalMinutes).ToString());
         cmd.Parameters.AddWithValue("@SCORMElapsedTime", pst);
 
         cmd.ExecuteNonQuery();
@@ -663,7 +663,7 @@ namespace Galtalio.Desktop.SCORM.Data
         cmd.Parameters.AddWithValue("@ModuleID", moduleId);
         cmd.Parameters.AddWithValue("@Score", score);
         cmd.Parameters.AddWithValue("@MasteryScore", passingscore);
-        cmd.Parameters.AddWithValue("@ElapsedTime", timespent.Minutes);
+        cmd.Parameters.AddWithValue("@ElapsedTime", (int)timespent.TotalMinutes);
         cmd.Parameters.AddWithValue("@SCORMElapsedTime", pts);
         cmd.Parameters.AddWithValue("@SCORMLessonStatus", lessonStatus);
 

@@ -465,6 +465,24 @@ Where M.ProductID = @ProductID;";
 
         }
 
+        /// <summary>
+        /// A fresh install has no training database yet: it is made at path from the schema script.
+        /// </summary>
+        public void DDM_CreateDatabase(string path, string schemaFile)
+        {
+            if (File.Exists(path))
+                return;
+
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            using (SQLiteCommand cmd = new SQLiteCommand())
+            {
+                cmd.CommandText = File.ReadAllText(schemaFile);
+                cmd.CommandType = CommandType.Text;
+
+                CommandExecuteInsert(cmd);
+            }
+        }
+
 
         /// <summary>
         /// Runs a command that returns no rows inside its own transaction on a new connection; any

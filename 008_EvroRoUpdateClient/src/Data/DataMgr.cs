@@ -393,7 +393,6 @@ namespace EvroRo.Update.Client.Data
                             cmdAdapter.Parameters.AddWithValue("@JobID", jobId);
                         }
                         cmdAdapter.CommandText += " ORDER BY JC.SeqNum ASC, CR.SeqNum ASC";
-                        cmdAdapter.Parameters.AddWithValue("@JobID", jobId);
                         dataAdapter.SelectCommand = cmdAdapter;
                         dataAdapter.Fill(ds.ResourceBackup);
 
@@ -424,7 +423,7 @@ namespace EvroRo.Update.Client.Data
                     insertCommand.Connection = cnn;
                     insertCommand.CommandType = CommandType.Text;
                     insertCommand.CommandText = @"INSERT INTO ResourceBackup(BackupUID,ResourceID,Filename,InstallFolder,BackupFolder)
-                                  VALUES(@BackupUID,@ResourceID,@Filename,@InstallFolder,@BackupFolder);SELECT @BackupID = last_insert_rowid();";
+                                  VALUES(@BackupUID,@ResourceID,@Filename,@InstallFolder,@BackupFolder);SELECT last_insert_rowid() AS BackupID;";
                     insertCommand.Parameters.Add("@BackupID", DbType.Int64, 8, "BackupID");
                     insertCommand.Parameters.Add("@BackupUID", DbType.String, 40, "BackupUID");
                     insertCommand.Parameters.Add("@ResourceID", DbType.Int64, 8, "ResourceID");
@@ -493,7 +492,7 @@ namespace EvroRo.Update.Client.Data
                     insertCommand.Connection = cnn;
                     insertCommand.CommandType = CommandType.Text;
                     insertCommand.CommandText = @"INSERT INTO ComponentResource(ResourceUID,ComponentID,ResourceType,BaseUrl,Filename,LocalFilename,Filesize,SeqNum,ResourceState)
-                                  VALUES(@ResourceUID,@ComponentID,@ResourceType,@BaseUrl,@Filename,@LocalFilename,@Filesize,@SeqNum,@ResourceState);SELECT @ResourceID = last_insert_rowid();";
+                                  VALUES(@ResourceUID,@ComponentID,@ResourceType,@BaseUrl,@Filename,@LocalFilename,@Filesize,@SeqNum,@ResourceState);SELECT last_insert_rowid() AS ResourceID;";
                     insertCommand.Parameters.Add("@ResourceID", DbType.Int64, 8, "ResourceID");
                     insertCommand.Parameters.Add("@ResourceUID", DbType.String, 40, "ResourceUID");
                     insertCommand.Parameters.Add("@ComponentID", DbType.Int64, 8, "ComponentID");
@@ -570,7 +569,7 @@ namespace EvroRo.Update.Client.Data
                     insertCommand.Connection = cnn;
                     insertCommand.CommandType = CommandType.Text;
                     insertCommand.CommandText = @"INSERT INTO JobComponent(JobID,ComponentUID,ComponentType,Name,SeqNum,VersionA,VersionB,Path,ComponentState)
-                                  VALUES(@JobID,@ComponentUID,@ComponentType,@Name,@SeqNum,@VersionA,@VersionB,@Path,@ComponentState);SELECT @ComponentID = last_insert_rowid();";
+                                  VALUES(@JobID,@ComponentUID,@ComponentType,@Name,@SeqNum,@VersionA,@VersionB,@Path,@ComponentState);SELECT last_insert_rowid() AS ComponentID;";
                     insertCommand.Parameters.Add("@ComponentID", DbType.Int64, 8, "ComponentID");
                     insertCommand.Parameters.Add("@ComponentUID", DbType.String, 40, "ComponentUID");
                     insertCommand.Parameters.Add("@JobID", DbType.Int64, 8, "JobID");
@@ -648,12 +647,12 @@ namespace EvroRo.Update.Client.Data
                 {
                     insertCommand.Connection = cnn;
                     insertCommand.CommandType = CommandType.Text;
-                    // The trailing SELECT hands the new rowid back through the JobID parameter, so
+                    // The trailing SELECT hands the new rowid back in its JobID column, so
                     // the data set row gets the key the database assigned. Child rows that point
                     // at this job depend on that key being correct before their own tables are
                     // saved.
                     insertCommand.CommandText = @"INSERT INTO UpdateJob(JobUID,JobDownloadUID,JobState,CreatedDate)
-                                  VALUES(@JobUID,@JobDownloadUID,@JobState,@CreatedDate);SELECT @JobID = last_insert_rowid();";
+                                  VALUES(@JobUID,@JobDownloadUID,@JobState,@CreatedDate);SELECT last_insert_rowid() AS JobID;";
                     insertCommand.Parameters.Add("@JobID", DbType.Int64, 8, "JobID");
                     insertCommand.Parameters.Add("@JobUID", DbType.String, 40, "JobUID");
                     insertCommand.Parameters.Add("@JobDownloadUID", DbType.String, 40, "JobDownloadUID");
