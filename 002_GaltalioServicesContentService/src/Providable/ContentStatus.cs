@@ -1,7 +1,8 @@
 namespace Galtalio.Services.Content.Providable
 {
     /// <summary>
-    /// Stored as an int in Product.Status; only 0 can launch, anything above it is not loaded.
+    /// Stored as an int in Product.Status; only 0 is usable, above it the content is disabled or
+    /// failed to load.
     /// Names of one value are the same status.
     /// </summary>
     public enum ContentStatus
