@@ -9,8 +9,6 @@ using System.Windows.Forms;
 using EvroRo.Utils;
 using System.Windows.Interop;
 
-using Galtalio.Desktop.Data.ADO;
-using Galtalio.Desktop.Data.Entity.SharedData;
 using Galtalio.Desktop.Utils;
 
 namespace EvroRo
@@ -181,9 +179,10 @@ namespace EvroRo
         {
             // The IsEnabled check keeps Start from being called again on a timer that already
             // runs; a null checkForUpdates throws here.
-            if (tabItemUpdates.IsSelected && checkForUpdates.timer.IsEnabled == false)
+            if (tabItemUpdates.IsSelected)
             {
-                checkForUpdates.timer.Start();
+                if (checkForUpdates.timer.IsEnabled == false)
+                    checkForUpdates.timer.Start();
             }
             else
             {

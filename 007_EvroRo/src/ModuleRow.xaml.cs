@@ -4,9 +4,6 @@ using System.Windows.Controls;
 using Galtalio.Desktop.Logging;
 using EvroRo.Data;
 using Galtalio.Desktop.Data;
-using Galtalio.Content.Provider.Library;
-using Galtalio.Content.Service;
-using CTVPrinting;
 
 using System.Windows.Media.Effects;
 
@@ -83,7 +80,7 @@ namespace EvroRo
             this.buttonLaunch.IsEnabled = true;
             // Unavailable content or a licence status below 4 disables launch and hides the
             // presenter button, overriding PresenterEnabled.
-            if (currentModule.ContentStatus > 0 || currentModule.ContentLicenseStatus<4) {
+            if (currentModule.ContentStatus > 0 || (int)currentModule.ContentLicenseStatus<4) {
                 this.buttonLaunch.IsEnabled = false;
                 this.buttonPresenter.Visibility = Visibility.Collapsed;
             } 

@@ -343,7 +343,7 @@ namespace EvroRo
                 DataMgrSqliteCTV.Instance.DDM_GetModules(modTable);
                 var modRows = modTable.Cast<DataSetLessonPlan.ModulesRow>();
 
-                var module_n = modRows.Where(m => m.ModuleID == module.ModuleID).First();
+                var module_n = modRows.Where(m => m.ModuleID == module.ModuleID).FirstOrDefault();
                 if (module_n != null)
                 {
                     width = module_n.Width;
@@ -1082,7 +1082,7 @@ namespace EvroRo
                 var active = directories
                     .AsEnumerable()
                     .Join(
-                        jobs,
+                        jobs.Where(J => J.JobBITSUID.HasValue),
                         (D) => { return Path.GetFileName(D); },
                         (J) => { return J.JobBITSUID.Value.ToString().ToLower().Replace("-", string.Empty); },
                         (D, J) => { return D; }).ToList();

@@ -636,7 +636,7 @@ namespace EvroRo
                                 foreach (TrainingPlanItem m in activity.SubItems)
                                 {
                                     m.URL = packageguid + "/" + m.URL; /* set module to the correct guid packge */
-                                    int module_id = DataMgrSqliteCTV.Instance.DDM_SetModule(m.Name, m.Description, m.URL, m.Duration, Login.UserIdLoggedIn, 1, productID, Guid.NewGuid().ToString().ToUpper());
+                                    int module_id = DataMgrSqliteCTV.Instance.DDM_SetModule(m.Name, m.Description, m.URL, m.Duration, 1, Login.UserIdLoggedIn, productID, Guid.NewGuid().ToString().ToUpper());
 
                                     if (module_id >= 0)
                                     {

@@ -41,7 +41,8 @@ namespace EvroRo
         //--------
         public void exittest()
         {
-            exitTest("exit");
+            if (exitTest != null)
+                exitTest("exit");
         }
   
         // Used to track scorm content
@@ -99,7 +100,8 @@ namespace EvroRo
             }
             catch (Exception ex)
             {
-                errorOutput( ex.Message);
+                if (errorOutput != null)
+                    errorOutput( ex.Message);
             }
             return ret;
         }
@@ -118,7 +120,8 @@ namespace EvroRo
             }
             catch (Exception ex)
             {
-                errorOutput( ex.Message);
+                if (errorOutput != null)
+                    errorOutput( ex.Message);
             }
             return ret;
         }
@@ -134,7 +137,8 @@ namespace EvroRo
             }
             catch (Exception ex)
             {
-                errorOutput( ex.Message);
+                if (errorOutput != null)
+                    errorOutput( ex.Message);
             }
             
             return ret;

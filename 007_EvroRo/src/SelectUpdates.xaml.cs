@@ -209,6 +209,7 @@ namespace EvroRo
 			CheckUpdatesWorkerResult workerResult = null;
 			try
 			{
+				EvroRo.Update.Client.Data.DataMgr.Instance.SqlConnectionString = "data source=" + Galtalio.Desktop.Utils.PathHelper.GetUpdatesSqlitePath();
 				IUpdateService updateService = new UpdateService();
 				IUpdateManifest manifest = updateService.CheckForUpdates();
 				workerResult = new CheckUpdatesWorkerResult(manifest);

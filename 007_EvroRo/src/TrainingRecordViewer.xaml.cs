@@ -12,9 +12,7 @@ using System.Windows.Controls.Primitives;
 using System.Collections;
 using AC.AvalonControlsLibrary.Controls;
 using EvroRo.Data;
-using EvroRo.Properties;
 using EvroRo.Utils;
-using EvroRo.Data.DataSetLessonPlanTableAdapters;
 using Galtalio.Desktop.Utils;
 using Galtalio.Desktop.Data;
 

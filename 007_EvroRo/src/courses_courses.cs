@@ -7,7 +7,7 @@ namespace EvroRo
     using EvroRo.Utils;
     using Galtalio.Services.Content.Service;
     using Galtalio.Services.Content.Service.Data;
-    using Galtalio.Content.Service.Delivery;
+    using Galtalio.Services.Content.Providable;
     using EvroRo.PackageTransfer;
     using System.Windows.Media;
     using System.Windows;
@@ -51,9 +51,10 @@ namespace EvroRo
         {
             // The IsEnabled check keeps a repeated selection event from restarting a timer that is
             // already running.
-            if (tabItemLicense.IsSelected && !timer.IsEnabled)
+            if (tabItemLicense.IsSelected)
             {
-                timer.Start();
+                if (!timer.IsEnabled)
+                    timer.Start();
                 return;
             }
             timer.Stop();

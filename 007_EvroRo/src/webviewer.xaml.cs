@@ -23,6 +23,7 @@ namespace EvroRo
 		public WebViewer()
 		{
 			InitializeComponent();
+			loadCompleted = new LoadCompletedEventHandler(webBrowser_LoadCompleted);
 			// Skip WebFactory in the designer so the control can render there.
 			if (!DesignerProperties.GetIsInDesignMode(this))
 			{
@@ -50,8 +51,6 @@ namespace EvroRo
 			if (webBrowser == null)
 			{
 				webBrowser = WebFactory.Instance.NewWpfWebBrowser();
-				// The handler is created in the Loaded event, so calling this before the control
-				// has loaded attaches nothing and finish pages are never reported.
 				webBrowser.LoadCompleted += loadCompleted;
 				gridViewer.Children.Add(webBrowser);
 			}
@@ -82,7 +81,6 @@ namespace EvroRo
 
 		private void WebViewer_Loaded(object sender, RoutedEventArgs e)
 		{
-			loadCompleted = new LoadCompletedEventHandler(webBrowser_LoadCompleted);
 		}
 
 		private void webBrowser_LoadCompleted(object sender, NavigationEventArgs e)

@@ -562,6 +562,9 @@ namespace EvroRo.Update.Client
                     XElement el2 = elIC.Element("SeqNum");
                     ic.SeqNum = (el2 != null) ? Convert.ToInt32(el2.Value) : 9999;
 
+                    XElement el3 = elIC.Element("Path");
+                    ic.Path = (el3 != null) ? el3.Value : null;
+
                     // add it to the component list
                     im.Components.Add(ic);
                 }
@@ -591,7 +594,7 @@ namespace EvroRo.Update.Client
         
         private void assertState(string jobState)
         {
-            if ((CurrentState != null && CurrentState.JobState.ToUpper() == jobState.ToUpper())
+            if ((CurrentState != null && jobState != null && CurrentState.JobState.ToUpper() == jobState.ToUpper())
                 || (CurrentState == null && jobState == null))
             {
                 return;

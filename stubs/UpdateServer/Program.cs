@@ -6,6 +6,7 @@
 // from a folder of offered components: one *.xml file per offer, an <Offer> holding an
 // <UpdateComponent> (UID, Version, Resources, ...) and its <Dependencies>.
 // Usage: mono UpdateServer.exe <offers folder> [url, default http://127.0.0.1:8731/]
+// (offers/ holds an example offer).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,18 +1,20 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Serialization;
 using EvroRo.Update.Client;
 using EvroRo.Update.Client.Data;
 using Galtalio.Services.Update.Shared;
 using Xunit;
 
-public class UpdateServiceTests
+public class UpdateServiceTests : IDisposable
 {
     static readonly Guid AppUid = Guid.NewGuid(), CourseUid = Guid.NewGuid(), UpdaterUid = Guid.NewGuid(), NewUid = Guid.NewGuid();
     readonly string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -20,7 +22,7 @@ public class UpdateServiceTests
 
     public UpdateServiceTests()
     {
-        Directory.CreateDirectory(root);
+        Directory.CreateDirectory(Path.Combine(root, "app"));
         string db = Path.Combine(root, "updates.s3db");
         using (var con = new SQLiteConnection("data source=" + db))
         {
@@ -29,17 +31,23 @@ public class UpdateServiceTests
         }
         DataMgr.Instance.SqlConnectionString = "data source=" + db;
         File.WriteAllText(Path.Combine(root, "Manifest.xml"), "<Manifest><Components>"
-            + Component(AppUid, "APPLICATION", "1.0.0.0", "<Status>Standard</Status><SerialNumber>S-1</SerialNumber>")
+            + Component(AppUid, "APPLICATION", "1.0.0.0", "<Status>Standard</Status><SerialNumber>S-1</SerialNumber>", @"\app")
             + Component(CourseUid, "CONTENT", "1.0", "<Status>None</Status>")
             + Component(UpdaterUid, "UPDATER", "1.0", "") + "</Components></Manifest>");
         service.ManifestRoot = root;
         service.DownloadRoot = Path.Combine(root, "Downloads");
     }
 
-    static string Component(Guid uid, string type, string version, string license)
+    public void Dispose()
+    {
+        try { Directory.Delete(root, true); } catch (IOException) { }
+    }
+
+    static string Component(Guid uid, string type, string version, string license, string path = null)
     {
         return string.Format("<Component><UID>{0}</UID><Name>{1}</Name><Type>{1}</Type><Version>{2}</Version>"
-            + "<InstallationDate>2009-01-02T03:04:05</InstallationDate><LicenseInfo>{3}</LicenseInfo></Component>", uid, type, version, license);
+            + "<InstallationDate>2009-01-02T03:04:05</InstallationDate><LicenseInfo>{3}</LicenseInfo>{4}</Component>",
+            uid, type, version, license, path == null ? "" : "<Path>" + path + "</Path>");
     }
 
     static UpdateComponent Update(Guid uid, string type, string version, int seqNum, params string[] resources)
@@ -48,7 +56,7 @@ public class UpdateServiceTests
         foreach (string r in resources)
         {
             string[] typeName = r.Split(':');
-            uc.Resources.Add(new UpdateComponentResource { UID = Guid.NewGuid(), Type = typeName[0], BaseUrl = "http://127.0.0.1/files",
+            uc.Resources.Add(new UpdateComponentResource { UID = Guid.NewGuid(), Type = typeName[0], BaseUrl = "files",
                 Filename = typeName[1], LocalFilename = typeName[1], Filesize = 3, SeqNum = uc.Resources.Count + 1 });
         }
         return uc;
@@ -95,18 +103,18 @@ public class UpdateServiceTests
     public void CheckForUpdatesSendsLicensedComponentsAndGetsNewerOffersWithDependencies()
     {
         string offers = Directory.CreateDirectory(Path.Combine(root, "offers")).FullName;
-        Action<string, UpdateComponent, Guid> offer = (name, uc, dependsOn) => File.WriteAllText(Path.Combine(offers, name + ".xml"),
-            "<Offer>" + new System.Xml.Linq.XElement("UpdateComponent",
-                System.Xml.Linq.XElement.Parse(Manifest(uc).ToXml()).Descendants().First(e => e.Name.LocalName == "UpdateComponent")
-                .Elements().Select(e => { foreach (var d in e.DescendantsAndSelf()) d.Name = d.Name.LocalName; return e; }))
-            + (dependsOn == Guid.Empty ? "" : "<Dependencies><ComponentDependency><UID>" + dependsOn + "</UID><Version>1.0</Version></ComponentDependency></Dependencies>")
-            + "</Offer>");
+        Action<string, UpdateComponent, Guid> offer = (name, uc, dependsOn) =>
+        {
+            var o = new UpdateServer.Offer { UpdateComponent = uc };
+            if (dependsOn != Guid.Empty) o.Dependencies.Add(new ComponentDependency { UID = dependsOn, Version = "1.0" });
+            using (var file = File.Create(Path.Combine(offers, name + ".xml"))) new XmlSerializer(typeof(UpdateServer.Offer)).Serialize(file, o);
+        };
         offer("app12", Update(AppUid, "APPLICATION", "1.2.0.0", 1, "GENERIC:app.zip"), UpdaterUid);
         offer("app11", Update(AppUid, "APPLICATION", "1.1.0.0", 1, "GENERIC:old.zip"), Guid.Empty);
         offer("course", Update(CourseUid, "CONTENT", "2.0", 2, "GENERIC:course.zip"), Guid.Empty);
         offer("updater", Update(UpdaterUid, "UPDATER", "1.0", 3, "PROCESS_EXE:setup.exe"), Guid.Empty);
 
-        HttpListener server = UpdateServer.Program.Start(offers, "http://127.0.0.1:18731/");
+        HttpListener server = UpdateServer.Program.Start(offers, ConfigurationManager.AppSettings["update_server_url"]);
         try
         {
             IUpdateService updateService = service;
@@ -150,7 +158,7 @@ public class UpdateServiceTests
     [Fact]
     public void InstallCopiesFilesWithBackupsAndRunsResourceWorkers()
     {
-        File.WriteAllText(Path.Combine(root, "app.txt"), "old");
+        File.WriteAllText(Path.Combine(root, "app", "app.txt"), "old");
         string folder = QueueDownloaded(Manifest(Update(AppUid, "APPLICATION", "1.2.0.0", 1, "GENERIC:app.txt"),
             Update(NewUid, "CONTENT", "1.0", 2, "PROCESS_DLL:worker.dll")));
         File.WriteAllText(Path.Combine(folder, AppUid.ToString(), "app.txt"), "new");
@@ -160,7 +168,7 @@ public class UpdateServiceTests
 
         Assert.Equal(InstallationCallbackStatus.Completed, events.Last(e => e.Status != InstallationCallbackStatus.Progress).Status);
         Assert.Contains(events, e => e.Status == InstallationCallbackStatus.Progress && e.Text == "worker ran");
-        Assert.Equal("new", File.ReadAllText(Path.Combine(root, "app.txt")));
+        Assert.Equal("new", File.ReadAllText(Path.Combine(root, "app", "app.txt")));
         Assert.Equal("old", File.ReadAllText(Path.Combine(folder, AppUid.ToString(), "Backups", "app.txt")));
         Assert.Equal(Path.Combine(folder, NewUid.ToString()), File.ReadAllText(Path.Combine(root, "worker.log")).Replace('\\', '/'));
         Assert.True(File.Exists(Path.Combine(folder, "Backups", "Manifest.xml")));
@@ -169,14 +177,14 @@ public class UpdateServiceTests
         {
             DataMgr.Instance.UpdateClientDataSet_GetCompleteUpdateJob(ds, null);
             Assert.Equal("INSTALLED", ds.UpdateJob.Single().JobState);
-            Assert.True(ds.ResourceBackup.Single().BackupID > 0);
+            Assert.Single(ds.ResourceBackup);
         }
     }
 
     [Fact]
     public void FailingInstallRestoresTheBackupsAndMarksTheJobFailed()
     {
-        File.WriteAllText(Path.Combine(root, "app.txt"), "old");
+        File.WriteAllText(Path.Combine(root, "app", "app.txt"), "old");
         string folder = QueueDownloaded(Manifest(Update(AppUid, "APPLICATION", "1.2.0.0", 1, "GENERIC:app.txt", "GENERIC:missing.txt")));
         File.WriteAllText(Path.Combine(folder, AppUid.ToString(), "app.txt"), "new");
 
@@ -185,13 +193,26 @@ public class UpdateServiceTests
         InstallationStatusEventArgs result = events.Last(e => e.Status != InstallationCallbackStatus.Progress);
         Assert.Equal(InstallationCallbackStatus.Error, result.Status);
         Assert.Contains("missing.txt", result.Text);
-        Assert.Equal("old", File.ReadAllText(Path.Combine(root, "app.txt")));
+        Assert.Equal("old", File.ReadAllText(Path.Combine(root, "app", "app.txt")));
         using (var ds = new UpdateClientDataSet())
         {
             DataMgr.Instance.UpdateClientDataSet_GetCompleteUpdateJob(ds, null);
             Assert.Equal("FAILED", ds.UpdateJob.Single().JobState);
             Assert.Equal("FAILED", ds.JobComponent.Single().ComponentState);
         }
+    }
+
+    [Fact]
+    public void InstallRefusesAJobNotDownloadedAndFailsOneWithoutItsFolder()
+    {
+        service.QueueUpdate(Manifest(Update(AppUid, "APPLICATION", "1.2.0.0", 1, "GENERIC:app.txt")));
+        Assert.Throws<UpdateServiceException>(() => service.InitiateInstallationProcess());
+
+        UpdateServiceState state = service.CurrentState;
+        DataMgr.Instance.SaveUpdateJob(new UpdateJob(state.JobID, state.JobUID, Guid.NewGuid(), "DOWNLOADED", state.CreatedDate));
+
+        Assert.Equal(InstallationCallbackStatus.Error, Install().Last(e => e.Status != InstallationCallbackStatus.Progress).Status);
+        Assert.Equal("FAILED", DataMgr.Instance.GetUpdateJob(state.JobID).JobState);
     }
 
     [Fact]

@@ -66,6 +66,7 @@ namespace EvroRo.Update.Client.Data
                     // a valid GUID makes the Guid constructor throw.
                     state = new UpdateServiceState(jobId, jobUID, !(db_jobDownloadUID is System.DBNull) ? new Guid((string)db_jobDownloadUID) : (Guid?)null, jobState, createdDate);
                 }
+                r.Close();
 
                 return state;
             }           

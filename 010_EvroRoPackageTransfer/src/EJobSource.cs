@@ -1,0 +1,7 @@
+namespace EvroRo.PackageTransfer
+{
+    public enum EJobSource
+    {
+        BITS
+    }
+}
