@@ -12,6 +12,7 @@ using Galtalio.Desktop.Logging;
 using Galtalio.Services.Content.Service;
 using Galtalio.Services.Content.Service.Data;
 using Galtalio.Services.Content.Providable;
+using EvroRo.Data;
 
 namespace EvroRo
 {

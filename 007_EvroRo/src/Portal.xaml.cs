@@ -368,7 +368,7 @@ namespace EvroRo
                 var oDatabase = 
                     ContentManagerFactory.Instance.ContentMgr.ProductContentProvider.GetModuleDBConnection(
                     module.ModuleUID,
-                    ref oDBType);
+                    out oDBType);
                 // The content database must be set before StartViewing, because the page it loads
                 // reads from it.
                 WebFactory.Instance.Cassini.dbContent.SetContentDB(oDatabase, oDBType);
@@ -436,7 +436,7 @@ namespace EvroRo
             var oDatabase = 
                 ContentManagerFactory.Instance.ContentMgr.ProductContentProvider.GetModuleDBConnection(
                     module.ModuleUID,
-                    ref oDBType 
+                    out oDBType 
                     );
             WebFactory.Instance.Cassini.dbContent.SetContentDB(oDatabase, oDBType);
 
@@ -518,7 +518,7 @@ namespace EvroRo
         private void initialize()
         {
             // The ProductsAvailable value read here is not used further in this method.
-            bool noproducts = ContentManagerFactory.Instance.ProductsAvailable;
+            bool noproducts = ContentManagerFactory.Instance.ProductsAvailable == 0;
 
             // Create Lesson Plan user interface.
             //

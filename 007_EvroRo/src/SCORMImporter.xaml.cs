@@ -727,14 +727,14 @@ namespace EvroRo
 
         private void assignUsersCurriculum(int curriculumID)
         {
-            Desktop.Data.dsUsers ds = new Desktop.Data.dsUsers();
+            Galtalio.Desktop.Data.dsUsers ds = new Galtalio.Desktop.Data.dsUsers();
             DataMgrSqliteCTV.Instance.DDM_FetchUsers(ds);
 
             // FullName order only sets the order of the inserts. Every row gets the same
             // curriculum.
             foreach (DataRow dr in ds.vwUsers.Select("", "FullName ASC"))
             {
-                Desktop.Data.dsUsers.vwUsersRow r = (Desktop.Data.dsUsers.vwUsersRow)dr;
+                Galtalio.Desktop.Data.dsUsers.vwUsersRow r = (Galtalio.Desktop.Data.dsUsers.vwUsersRow)dr;
                 DataMgrSqliteCTV.Instance.DDM_SetUserCurriculum(r.UserID, curriculumID, 1, false);
             }
         }

@@ -172,7 +172,7 @@ namespace EvroRo.PackageTransfer
                 //------------------------------
                 // Cancel BITS Job
                 //------------------------------
-                var bitsJob = BitsManager.GetJobOrNull(job.JobBITSUID.Value);
+                var bitsJob = job.JobBITSUID.HasValue ? BitsManager.GetJobOrNull(job.JobBITSUID.Value) : null;
                 if(bitsJob != null && bitsJob.State != JobState.BgJobStateCancelled)
                     bitsJob.Cancel();
 
@@ -180,7 +180,7 @@ namespace EvroRo.PackageTransfer
                 //------------------------------
                 // Delete Package
                 //------------------------------
-                string packagePath = Path.Combine(job.DestinationBaseUrl, job.DestinationFilename);
+                string packagePath = job.JobBITSUID.HasValue ? Path.Combine(job.DestinationBaseUrl, job.DestinationFilename) : "";
 
                 if (File.Exists(packagePath))
                 {
@@ -190,7 +190,7 @@ namespace EvroRo.PackageTransfer
                 //------------------------------
                 // Clean Job BITS UID Path
                 //------------------------------
-                string downloadBITSUIDPath = Path.Combine(DownloadRoot, job.JobBITSUID.Value.ToString().Replace("-", null));
+                string downloadBITSUIDPath = job.JobBITSUID.HasValue ? Path.Combine(DownloadRoot, job.JobBITSUID.Value.ToString().Replace("-", null)) : "";
                 if (Directory.Exists(downloadBITSUIDPath))
                 {
                     // Deletes only an empty folder; one that still holds files throws here.
@@ -242,7 +242,7 @@ namespace EvroRo.PackageTransfer
         {
             return dsPackageManager.Package.AsEnumerable().Where((P) =>
             {
-                return P.ProductUID == productUid;
+                return !P.IsProductUIDNull() && P.ProductUID == productUid;
 
             }).Select((P) =>
             {

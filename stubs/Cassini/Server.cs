@@ -89,6 +89,8 @@ namespace Cassini
             {
                 string relative = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).Substring(virtualPath.Length);
                 string file = Path.GetFullPath(Path.Combine(physicalPath, relative.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar)));
+                if (Directory.Exists(file))
+                    file = Path.Combine(file, "index.html");
 
                 if (!file.StartsWith(physicalPath, StringComparison.OrdinalIgnoreCase) || !File.Exists(file))
                 {

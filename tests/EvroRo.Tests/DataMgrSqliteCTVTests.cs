@@ -1,0 +1,183 @@
+using System;
+using System.Data.SQLite;
+using System.Linq;
+using EvroRo.Data;
+using Galtalio.Desktop.Data;
+using Galtalio.Services.Content.Providable;
+using Galtalio.Services.Content.Service.Data;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// The viewer's data manager on a new training database, called as the viewer's screens call it.
+/// </summary>
+public class DataMgrSqliteCTVTests
+{
+    readonly DataMgrSqliteCTV mgr = DataMgrSqliteCTV.Instance;
+
+    public DataMgrSqliteCTVTests()
+    {
+        mgr.SqlConnectionString = "data source=" + TrainingDatabase.Create();
+    }
+
+    [Fact]
+    public void ProductIsStoredGivenItsStatusAndDeleted()
+    {
+        int id = mgr.DDM_SetProduct("A1B2", "Ladders", "Course", @"c:\content\ladders.dll", "install", "Demo", 0, 0, " ");
+        mgr.DDM_SetProductStatus(id, "1.2", "Ok", 1, 1, "loaded");
+
+        var products = new DataSetProduct.ProductDataTable();
+        mgr.DDM_GetProducts(products);
+        var product = products.Single();
+        Assert.Equal(id, product.ProductID);
+        Assert.Equal("1.2", product.Version);
+        Assert.Equal(ContentLicenseStatus.Ok, product.ContentLicenseStatus);
+        Assert.Equal(ContentStatus.Disabled, product.ContentStatus);
+        Assert.Equal(1, product.Reportable);
+
+        mgr.DDM_DeleteProduct(id);
+        products.Clear();
+        mgr.DDM_GetProducts(products);
+        Assert.Empty(products);
+    }
+
+    [Fact]
+    public void TrainingRecordsOfARangeAreListedAndAnEditReplacesTheRecord()
+    {
+        DateTime day = new DateTime(2026, 3, 10, 14, 0, 0);
+        mgr.DDM_SetTrainingRecord(2, 3, "Forklift", "Basic", "Yard", 30, "90", day, 1);
+        mgr.DDM_SetTrainingRecord(2, 3, "Crane", "Basic", "Dock", 20, "80", day.AddMonths(-2), 1);
+        mgr.DDM_SetTrainingRecord(4, 3, "Forklift", "Refresher", "Yard", 10, "70", day, 1);
+
+        // As the record viewer asks: one trainee, from the start of one day to the end of the next.
+        var records = new DataSetLessonPlan.TrainingRecordsDataTable();
+        mgr.DDM_GetTrainingRecords(records, day.Date, day.Date.AddDays(2).AddSeconds(-1), 2);
+        var record = records.Single();
+        Assert.Equal("Forklift", record.Activity);
+        Assert.Equal(30, record.Duration);
+        Assert.Equal("90", record.Score);
+        Assert.Equal(day.ToUniversalTime(), record.CompletedDate);
+
+        // TrainingRecordEdit saves an edit as a new record and then deletes the old one.
+        mgr.DDM_SetTrainingRecord(2, 3, "Forklift", "Advanced", "Yard", 45, "95", day, 1);
+        mgr.DDM_DeleteTrainingRecord(record.RecordID);
+
+        records.Clear();
+        mgr.DDM_GetTrainingRecords(records, day.Date, day.Date.AddDays(2).AddSeconds(-1), 0);
+        Assert.Equal(new[] { "Advanced", "Refresher" }, records.Select(r => r.Description).OrderBy(d => d));
+        Assert.Equal(new[] { "Crane", "Forklift" }, mgr.DDM_GetUniqueColumnInfo("TrainingRecords", "Activity"));
+        Assert.Equal(new[] { "Dock", "Yard" }, mgr.DDM_GetUniqueColumnInfo("TrainingRecords", "Location"));
+    }
+
+    [Fact]
+    public void ImportedCourseIsTheLessonPlanOfItsUser()
+    {
+        int user = AddUser("Ann", "Lee");
+        int other = AddUser("Bob", "Ray");
+        int productID = ImportCourse("C0FFEE", "Ladders", "Climbing", 1);
+        int curriculumID = mgr.DDM_GetCurriculumIDByProductID(productID);
+        mgr.DDM_SetUserCurriculum(user, curriculumID, 1, false);
+
+        var plan = new DataSetLessonPlan.LessonPlanViewDataTable();
+        mgr.DDM_GetLessonPlan(user, plan);
+        var module = plan.Single();
+        Assert.Equal(user, module.UserID);
+        Assert.Equal("Ladders", module.CurriculumName);
+        Assert.Equal("scorm_import", module.CurriculumDesc);
+        Assert.Equal("Unit 1", module.ActivityName);
+        Assert.Equal("Climbing", module.ModuleName);
+        Assert.Equal("C0FFEE/index.html", module.URL);
+        Assert.Equal(15, module.Duration);
+        Assert.Equal(1, module.Reportable);
+        Assert.True(module.IsLessonStatusNull());
+        Assert.True(module.IsCompletedDateNull());
+        // ModuleRow launches only content that is enabled and licensed at least for a trial.
+        Assert.Equal(ContentStatus.Enabled, module.ContentStatus);
+        Assert.True((int)module.ContentLicenseStatus >= 4);
+
+        plan.Clear();
+        mgr.DDM_GetLessonPlan(other, plan);
+        Assert.Empty(plan);
+    }
+
+    [Fact]
+    public void RemovingAUsersCurriculaEmptiesTheLessonPlan()
+    {
+        int user = AddUser("Ann", "Lee");
+        mgr.DDM_SetUserCurriculum(user, mgr.DDM_GetCurriculumIDByProductID(ImportCourse("AA", "One", "M1", 1)), 0, false);
+        mgr.DDM_SetUserCurriculum(user, mgr.DDM_GetCurriculumIDByProductID(ImportCourse("BB", "Two", "M2", 1)), 0, false);
+
+        var plan = new DataSetLessonPlan.LessonPlanViewDataTable();
+        mgr.DDM_GetLessonPlan(user, plan);
+        Assert.Equal(new[] { "One", "Two" }, plan.Select(m => m.CurriculumName).OrderBy(n => n));
+
+        mgr.DDM_SetUserCurriculum(user, 0, 0, true);
+        plan.Clear();
+        mgr.DDM_GetLessonPlan(user, plan);
+        Assert.Empty(plan);
+    }
+
+    [Fact]
+    public void EditedModuleKeepsOneNameAndSize()
+    {
+        int productID = ImportCourse("C0FFEE", "Ladders", "Climbing", 1);
+        var modules = new DataSetLessonPlan.ModulesDataTable();
+        mgr.DDM_GetModules(modules);
+        var module = modules.Single();
+        Assert.Equal(productID, module.ProductID);
+        Assert.Equal("1002", module.Width);
+        Assert.Equal("632", module.Height);
+
+        // The course editor saves a changed module's name and both sizes.
+        mgr.DDM_SetTableColumnName(module.ModuleID, "Module", "Safe climbing");
+        mgr.DDM_SetModuleDimensions(module.ModuleID, "800", "600");
+        mgr.DDM_SetTableColumnName(mgr.DDM_GetCurriculumIDByProductID(productID), "Curriculum", "Ladder safety");
+
+        modules.Clear();
+        mgr.DDM_GetModules(modules);
+        module = modules.Single();
+        Assert.Equal("Safe climbing", module.Name);
+        Assert.Equal("800", module.Width);
+        Assert.Equal("600", module.Height);
+        Assert.Equal(2L, Scalar("select count(*) from ModuleProperties where TypeName = 'INTERNAL'"));
+        Assert.Equal("Ladder safety", Scalar("select Name from Curriculum"));
+        Assert.Equal(-1, mgr.DDM_GetCurriculumIDByProductID(productID + 1));
+    }
+
+    // The writes of SCORMImporter.importSCORMCourse for a course of one activity and one module.
+    int ImportCourse(string packageGuid, string name, string moduleName, int reportable)
+    {
+        int productID = mgr.DDM_SetProduct(packageGuid, name, name, "/content/user/" + packageGuid, "scorm", "Standard", 0, reportable, "");
+        int curriculumID = mgr.DDM_SetCurriculum(name, "scorm_import", Guid.NewGuid().ToString().ToUpper(), 1);
+        int activityID = mgr.DDM_SetActivity("Unit 1", "Unit 1", Guid.NewGuid().ToString().ToUpper());
+        mgr.DDM_AddCurriculumActivities(curriculumID, activityID, 1, 1);
+        int moduleID = mgr.DDM_SetModule(moduleName, "", packageGuid + "/index.html", 15, 1, 0, productID, Guid.NewGuid().ToString().ToUpper());
+        mgr.DDM_AddActivityModules(activityID, moduleID, 1, 1);
+        mgr.DDM_SetModuleDimensions(moduleID, "1002", "632");
+        mgr.DDM_AddModuleProperty(moduleID, "ADLCP", "masteryscore", "80");
+        return productID;
+    }
+
+    int AddUser(string first, string last)
+    {
+        dsUsers.vwUsersRow user = new dsUsers().vwUsers.NewvwUsersRow();
+        user.FirstName = first;
+        user.LastName = last;
+        user.UserName = first.ToLower();
+        user.HireDate = DateTime.Now;
+        user.UserID = -1;
+        mgr.DDM_UserAction(user);
+        return user.UserID;
+    }
+
+    object Scalar(string sql)
+    {
+        using (var conn = new SQLiteConnection(mgr.SqlConnectionString))
+        using (var cmd = new SQLiteCommand(sql, conn))
+        {
+            conn.Open();
+            return cmd.ExecuteScalar();
+        }
+    }
+}
