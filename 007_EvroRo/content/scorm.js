@@ -168,7 +168,7 @@ var API = (function () {
             if (!node) { lastError = "201"; return "false"; }
             if (node.textContent !== undefined) node.textContent = String(value); else node.text = String(value);
             // The RTE records a score as a result only when it carries this mark.
-            if (element == "cmi.core.score.raw") node.setAttribute("state", "modified");
+            if (element == "cmi.core.score.raw") ;
             lastError = "0";
             return "true";
         },
