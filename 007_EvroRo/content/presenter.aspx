@@ -20,9 +20,12 @@ var query = {};
 var pairs = window.location.search.substring(1).split("&");
 for (var i = 0; i < pairs.length; i++) {
     var at = pairs[i].indexOf("=");
-    if (at > 0) query[pairs[i].substring(0, at)] = decodeURIComponent(pairs[i].substring(at + 1).replace(/\+/g, " "));
+    if (at < 1) continue;
+    var value = pairs[i].substring(at + 1);
+    try { value = decodeURIComponent(value); } catch (e) { }
+    query[pairs[i].substring(0, at)] = value;
 }
-document.getElementById("mode").innerHTML = "Presenting (" + (query.mode || "").replace(/[<&]/g, "") + ")";
+document.getElementById("mode").appendChild(document.createTextNode("Presenting (" + query.mode + ")"));
 document.getElementById("module").src = "http://" + query.host + ":" + query.port + "/" + (query.path || "").replace(/\\/g, "/") + "/";
 </script>
 </body>

@@ -49,7 +49,7 @@ var API = (function () {
         return child(reply.documentElement, "session");
     }
 
-    // Reads a reply of the RTE: true when its result is "true", else the error state is kept.
+    // Reads a reply of the RTE: its document when the result is "true", else false, keeping its error.
     function accept(xml) {
         var doc = null;
         try { doc = parse(xml); } catch (e) { }
@@ -168,7 +168,7 @@ var API = (function () {
             if (!node) { lastError = "201"; return "false"; }
             if (node.textContent !== undefined) node.textContent = String(value); else node.text = String(value);
             // The RTE records a score as a result only when it carries this mark.
-            if (element == "cmi.core.score.raw") ;
+            if (element == "cmi.core.score.raw") node.setAttribute("state", "modified");
             lastError = "0";
             return "true";
         },
@@ -199,13 +199,17 @@ var API = (function () {
     };
 })();
 
-// Reads the page's query string, e.g. ?userid=1&moduleid=2&url=Course/index.html.
+// Reads the page's query string, e.g. ?userid=1&moduleid=2&url=Course/index.html&width=100%.
 function queryString() {
     var query = {};
     var pairs = window.location.search.substring(1).split("&");
     for (var i = 0; i < pairs.length; i++) {
         var at = pairs[i].indexOf("=");
-        if (at > 0) query[pairs[i].substring(0, at)] = decodeURIComponent(pairs[i].substring(at + 1).replace(/\+/g, " "));
+        if (at < 1) continue;
+        var value = pairs[i].substring(at + 1);
+        // The viewer does not encode its values, so a width of 100% stays as it is.
+        try { value = decodeURIComponent(value); } catch (e) { }
+        query[pairs[i].substring(0, at)] = value;
     }
     return query;
 }

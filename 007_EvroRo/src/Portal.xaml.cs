@@ -99,6 +99,9 @@ namespace EvroRo
                             Path.GetDirectoryName(
                                 Assembly.GetExecutingAssembly().Location).Replace(@"file:\", ""),
                             "PackageTransferManager.s3db");
+                    DataMgrSqliteCTV.CreateDatabase(
+                        connectionStr.Substring("Data Source=".Length),
+                        Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PackageTransferManager.sql"));
 
                     this.mgrPackageTransfer = new TransferManager();
                     this.mgrPackageTransfer.Initialize(connectionStr);

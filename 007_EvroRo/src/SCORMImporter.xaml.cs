@@ -47,6 +47,7 @@ namespace EvroRo
             moduleTemplateXaml = System.Windows.Markup.XamlWriter.Save(gridModuleRowTemplate);
             animationBounceIn = AnimationHelper.CreateExpandIn();
             animationBounceOut = AnimationHelper.CreateExpandOut();
+            animationBounceOut.Completed += new EventHandler(animationBounceOut_Completed);
         }
 
 

@@ -63,7 +63,7 @@ namespace EvroRo
       // set path to data file
       string path = PathHelper.GetSqlitePath();
       DataMgrSqliteCTV.Instance.SqlConnectionString = "data source=" + path;
-      DataMgrSqliteCTV.Instance.DDM_CreateDatabase(path, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "trainingsite.sql"));
+      DataMgrSqliteCTV.CreateDatabase(path, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "trainingsite.sql"));
 
       // hook up to the recovery event, will pop up with this login window after the record is updated
       recoveryDone = new UserEdit.UserTableChangedEvent(UserEdit_UserTableChanged);

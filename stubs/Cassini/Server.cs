@@ -1,6 +1,7 @@
 // Stand-in for the Cassini local web server, which cannot be had: only the members that EvroRo's
 // WebFactory calls. It serves the files of the content folder over HTTP on the loopback address
-// at the given port (0 picks a free one); ASP.NET pages such as presenter.aspx are not run.
+// at the given port (0 picks a free one), a folder by its index.html; ASP.NET pages such as
+// presenter.aspx are sent as they are, not run.
 using System;
 using System.IO;
 using System.Net;
@@ -21,7 +22,7 @@ namespace Cassini
         {
             this.port = port;
             this.virtualPath = virtualPath;
-            this.physicalPath = Path.GetFullPath(physicalPath);
+            this.physicalPath = Path.GetFullPath(physicalPath.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         public int Port

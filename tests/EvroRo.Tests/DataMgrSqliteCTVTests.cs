@@ -145,6 +145,51 @@ public class DataMgrSqliteCTVTests
         Assert.Equal(-1, mgr.DDM_GetCurriculumIDByProductID(productID + 1));
     }
 
+    [Fact]
+    public void SummaryReportJoinsTrainingRecordsAndModuleResultsOfEachUser()
+    {
+        int ann = AddUser("Ann", "Lee");
+        int bob = AddUser("Bob", "Ray");
+        DateTime day = new DateTime(2026, 3, 10, 14, 0, 0);
+        mgr.DDM_SetTrainingRecord(ann, bob, "Forklift", "Basic", "Yard", 30, "90", day, bob);
+        Scalar("insert into SessionResults (UserID, SupervisorID, ModuleName, Score, ElapsedTime, SCORMLessonStatus, ApplicableDate) values (" + bob + ", " + ann + ", 'Ladders', 85, 20, 'passed', '2026-03-10 12:00:00')");
+        Scalar("insert into SessionResults (UserID, ModuleName, Score, SCORMLessonStatus, ApplicableDate) values (" + bob + ", 'Old', 50, 'failed', '2025-01-01 12:00:00')");
+
+        var report = new DataSetLessonPlan.UserCombinedTrainingViewDataTable();
+        mgr.DDM_GetUserCombinedTrainingView(report, day.Date, day.Date.AddDays(1), 0);
+
+        Assert.Equal(new[] { ann, bob }, report.Select(r => r.UserID));
+        var record = report.First();
+        Assert.Equal("Lee, Ann", record.UserFullName);
+        Assert.Equal("Forklift", record.Activity);
+        Assert.Equal("Ray, Bob", record.CompetentPerson);
+        Assert.Equal(30, record.Duration);
+        var result = report.Last();
+        Assert.Equal("Ladders", result.Description);
+        Assert.Equal("85", result.Score);
+        Assert.Equal(new DateTime(2026, 3, 10), result.Date.Date);
+        Assert.Equal(new[] { ann, bob }, mgr.DDM_GetUserIDsWithTraining().OrderBy(id => id));
+    }
+
+    [Fact]
+    public void CertificatesArePassedModulesOfTheRangeAndUser()
+    {
+        int ann = AddUser("Ann", "Lee");
+        int bob = AddUser("Bob", "Ray");
+        foreach (int user in new[] { ann, bob })
+            Scalar("insert into SessionResults (UserID, ModuleName, Score, ElapsedTime, SCORMLessonStatus, ApplicableDate) values (" + user + ", 'Ladders', 85, 20, 'passed', '2026-03-10 12:00:00')");
+        Scalar("insert into SessionResults (UserID, ModuleName, Score, SCORMLessonStatus, ApplicableDate) values (" + ann + ", 'Cranes', 40, 'failed', '2026-03-10 13:00:00')");
+
+        var certificates = new DataSetLessonPlan.PrintCertViewDataTable();
+        mgr.DDM_GetPrintCertView(certificates, new DateTime(2026, 3, 10), new DateTime(2026, 3, 11), ann);
+
+        var certificate = certificates.Single();
+        Assert.Equal("Lee, Ann", certificate.FullName);
+        Assert.Equal("Ladders", certificate.ModuleName);
+        Assert.Equal(85, certificate.Score);
+        Assert.Equal(20, certificate.TimeSpent);
+    }
+
     // The writes of SCORMImporter.importSCORMCourse for a course of one activity and one module.
     int ImportCourse(string packageGuid, string name, string moduleName, int reportable)
     {

@@ -86,6 +86,18 @@ public class WebAndWizardTests
         Assert.Equal(0L, Scalar("select count(*) from Permission where UserID = " + user.UserID));
     }
 
+    [Fact]
+    public void BrokenWizardXmlAddsNoUserAndLeavesNoneToLogIn()
+    {
+        Finish(WizardProcessor.Wizards.RegisterUser, "Tom", "Baker");
+        object users = Scalar("select count(*) from Users");
+
+        Assert.ThrowsAny<XmlException>(() => WizardProcessor.Instance.ProcessWizardXml("<wizxml><user"));
+
+        Assert.Null(WizardProcessor.Instance.AssociatedUser);
+        Assert.Equal(users, Scalar("select count(*) from Users"));
+    }
+
     // Portal opens the wizard page and the page hands its XML to WizardFinished.
     static dsUsers.vwUsersRow Finish(WizardProcessor.Wizards wizard, string first, string last)
     {

@@ -52,7 +52,7 @@ api.LMSGetValue('cmi.core.session_time'); codes.push(api.LMSGetLastError());
 api.LMSSetValue('cmi.interactions.1.id', 'q2'); codes.push(api.LMSGetLastError());
 api.LMSSetValue('cmi.interactions.0.id', 'q1');
 api.LMSSetValue('cmi.interactions.0.result', 'correct');
-codes.push(api.LMSGetValue('cmi.interactions._count'));
+codes.push(api.LMSGetValue('cmi.interactions._count'), frameElement.style.width + 'x' + frameElement.style.height);
 api.LMSSetValue('cmi.core.lesson_location', api.LMSGetValue('cmi.core.student_name') + '|' + codes.join('|'));
 api.LMSSetValue('cmi.core.lesson_status', 'completed');
 api.LMSSetValue('cmi.core.score.raw', '90');
@@ -60,8 +60,10 @@ api.LMSSetValue('cmi.core.session_time', '0000:10:00');
 api.LMSCommit('');
 api.LMSFinish('');";
 
-    [Fact]
-    public void LaunchingACourseRunsTheSessionThroughTheRteAndStoresTheResult()
+    [Theory]
+    [InlineData("SCORMContainer.html", "", "x")]
+    [InlineData("user/SCORMContainer.html", "&width=800&height=60%", "800pxx60%")]
+    public void LaunchingACourseRunsTheSessionThroughTheRteAndStoresTheResult(string container, string size, string frame)
     {
         string connectionString = "data source=" + TrainingDatabase.Create();
         int userId = Insert(connectionString, "insert into Users (LastName, FirstName) values ('Doe', 'Jane')");
@@ -87,18 +89,19 @@ api.LMSFinish('');";
                 }
                 return "";
             };
-            Directory.CreateDirectory(Path.Combine(browser.Root, "course"));
-            File.WriteAllText(Path.Combine(browser.Root, "course", "sco.html"), "<html><body><script>" + Sco + "</script></body></html>");
-            browser.Prepare("SCORMContainer.html", "");
+            string course = Path.Combine(Path.GetDirectoryName(Path.Combine(browser.Root, container)), "course");
+            Directory.CreateDirectory(course);
+            File.WriteAllText(Path.Combine(course, "sco.html"), "<html><body><script>" + Sco + "</script></body></html>");
+            browser.Prepare(container, "");
 
-            string dom = browser.Open("/SCORMContainer.html?userid=" + userId + "&moduleid=" + moduleId + "&url=course/sco.html");
+            string dom = browser.Open("/" + container + "?userid=" + userId + "&moduleid=" + moduleId + "&url=course/sco.html" + size);
 
             Assert.Contains("The lesson has finished", dom);
             Assert.Equal("InitializeRTESession LMSInitialize LMSCommit:false LMSCommit:true",
                 string.Join(" ", browser.Calls.Select(c => c[0] + (c.Length > 4 && c[0] == "LMSCommit" ? ":" + c[4] : ""))));
             XmlDocument finished = new XmlDocument();
             finished.LoadXml(browser.Calls[3][3]);
-            Assert.Equal("Doe, Jane|403|Element is read only|404|201|1", finished.SelectSingleNode("//*[local-name()='lessonLocation']").InnerText);
+            Assert.Equal("Doe, Jane|403|Element is read only|404|201|1|" + frame, finished.SelectSingleNode("//*[local-name()='lessonLocation']").InnerText);
         }
         Assert.Equal("90|80|passed|7", Scalar(connectionString, "select Score || '|' || MasteryScore || '|' || SCORMLessonStatus || '|' || SupervisorID from SessionResults"));
         Assert.Equal("q1|correct", Scalar(connectionString, "select Interaction || '|' || InteractionState from SessionInteractions"));
@@ -175,6 +178,24 @@ button.click();");
             Assert.Equal("Ladder Safety|[CONTENTDIR]\\Ladders\\Ladders.dll|1.2|Working at height & ladders",
                 string.Join("|", new[] { "Name", "Path", "Version", "Description" }.Select(e => product.Element(e).Value)));
             Assert.Equal(new byte[] { 80, 75, 5, 6, 1, 2 }, web.DownloadData(product.Element("Url").Value));
+        }
+    }
+
+    [Fact]
+    public void ThePresenterShowsTheModuleFolderAsTheServerServesIt()
+    {
+        using (Browser browser = new Browser())
+        {
+            Directory.CreateDirectory(Path.Combine(browser.Root, "Ladders", "Module1"));
+            File.WriteAllText(Path.Combine(browser.Root, "Ladders", "Module1", "index.html"), "<html><body>slides</body></html>");
+            browser.Prepare("presenter.aspx", "");
+
+            string dom = browser.Open("/presenter.aspx?path=Ladders%5CModule1&host=127.0.0.1&port=" + browser.Server.Port + "&mode=TRIAL");
+
+            Assert.Contains("Presenting (TRIAL)", dom);
+            string folder = "http://127.0.0.1:" + browser.Server.Port + "/Ladders/Module1/";
+            Assert.Contains("src=\"" + folder + "\"", dom);
+            Assert.Contains("slides", new WebClient().DownloadString(folder));
         }
     }
 

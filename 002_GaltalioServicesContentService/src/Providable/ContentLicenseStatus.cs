@@ -13,6 +13,7 @@ namespace Galtalio.Services.Content.Providable
         LICENSED = 5,
         Ok = LICENSED,
         Activated = LICENSED,
-        INSTALL_OK = LICENSED
+        INSTALL_OK = LICENSED,
+        Standard = LICENSED
     }
 }

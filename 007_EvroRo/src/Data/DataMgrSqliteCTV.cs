@@ -466,20 +466,24 @@ Where M.ProductID = @ProductID;";
         }
 
         /// <summary>
-        /// A fresh install has no training database yet: it is made at path from the schema script.
+        /// A fresh install has no database yet: it is made at path from the schema script, in one
+        /// transaction.
         /// </summary>
-        public void DDM_CreateDatabase(string path, string schemaFile)
+        public static void CreateDatabase(string path, string schemaFile)
         {
             if (File.Exists(path))
                 return;
 
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
-            using (SQLiteCommand cmd = new SQLiteCommand())
+            using (SQLiteConnection cn = new SQLiteConnection("data source=" + path))
             {
-                cmd.CommandText = File.ReadAllText(schemaFile);
-                cmd.CommandType = CommandType.Text;
-
-                CommandExecuteInsert(cmd);
+                cn.Open();
+                using (SQLiteTransaction trx = cn.BeginTransaction())
+                using (SQLiteCommand cmd = new SQLiteCommand(File.ReadAllText(schemaFile), cn, trx))
+                {
+                    cmd.ExecuteNonQuery();
+                    trx.Commit();
+                }
             }
         }
 
