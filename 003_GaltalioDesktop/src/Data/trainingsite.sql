@@ -335,9 +335,10 @@ LEFT JOIN Users AS SV ON SV.UserID = SR.SupervisorID;
 CREATE VIEW PrintCertView AS
 SELECT SR.ResultID, SR.UserID, U.LastName || ', ' || U.FirstName AS FullName, U.Department, C.Name AS CurriculumName,
     ifnull(M.Name, SR.ModuleName) AS ModuleName, SR.ElapsedTime AS TimeSpent, SR.Score, SR.SCORMLessonStatus,
-    SR.ApplicableDate AS Date
+    SR.ApplicableDate AS Date, ifnull(P.Reportable,0) AS Reportable
 FROM SessionResults AS SR
 JOIN Users AS U ON U.UserID = SR.UserID
 LEFT JOIN Curriculum AS C ON C.CurriculumID = SR.CurriculumID
 LEFT JOIN Module AS M ON M.ModuleID = SR.ModuleID
+LEFT JOIN Product AS P ON P.ProductID = M.ProductID
 WHERE SR.SCORMLessonStatus IN ('passed', 'completed');

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 
 namespace EvroRo.Restarter
 {
@@ -16,10 +15,8 @@ namespace EvroRo.Restarter
         public static int Main(string[] args)
         {
             // only one viewer may run, so the new one starts after the old one has ended
-            while (Process.GetProcessesByName(Viewer).Length > 0)
-            {
-                Thread.Sleep(500);
-            }
+            foreach (Process running in Process.GetProcessesByName(Viewer))
+                running.WaitForExit();
 
             string viewer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Viewer + ".exe");
             Process.Start(new ProcessStartInfo(viewer) { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory });

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using System.Xml.Linq;
 
 namespace EvroRo.PostRun
@@ -39,10 +38,12 @@ namespace EvroRo.PostRun
             if (Path.GetFileName(file) == file)
                 file = Path.Combine(Path.GetTempPath(), file);
 
-            // the viewer still holds its product folders until its process has ended
-            while (app != null && Process.GetProcessesByName(app).Length > 0)
+            // the viewer still holds its product folders until its process has ended; a viewer
+            // started after this one may already use a reinstalled folder, so it is not waited for
+            if (app != null)
             {
-                Thread.Sleep(500);
+                foreach (Process viewer in Process.GetProcessesByName(app))
+                    viewer.WaitForExit();
             }
 
             XElement postRun = XElement.Load(file);
