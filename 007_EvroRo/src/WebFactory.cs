@@ -58,6 +58,8 @@ namespace EvroRo
             _port = Convert.ToInt32(System.Configuration.ConfigurationSettings.AppSettings["weblisten_port"].ToString());
 
             _path = PathHelper.GetPathByKey("content");
+            // A fresh install gets the pages that ship in the content folder beside the program.
+            copyMissingPages(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "content"), _path);
          
             _cassini = new Cassini.Server(_port, "/", _path);
             _cassini.dbContent = new Cassini.DBContent();
@@ -65,6 +67,22 @@ namespace EvroRo
             _cassini.Start();
             _port = _cassini.Port;
             _url = "http://localhost:" + _port;
+        }
+
+        private static void copyMissingPages(string from, string to)
+        {
+            if (!System.IO.Directory.Exists(from))
+                return;
+
+            foreach (string file in System.IO.Directory.GetFiles(from, "*", System.IO.SearchOption.AllDirectories))
+            {
+                string target = System.IO.Path.Combine(to, file.Substring(from.Length + 1));
+                if (!System.IO.File.Exists(target))
+                {
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
+                    System.IO.File.Copy(file, target);
+                }
+            }
         }
 
         //---------------------------

@@ -316,9 +316,9 @@ namespace EvroRo
                         listBoxLicensing.Items.Add(hdrItem);
                     }
 
-                    // A job still marked Downloading when the list is rebuilt is set to Cancel at
-                    // 100 % and committed, so it is not shown as an active download.
-                    if (job.State == EJobState.Downloading)
+                    // A job still marked as unpacking when the list is rebuilt is set to Cancel at
+                    // 100 % and committed, so it is not shown as an active install.
+                    if (job.State == EJobState.JOB_UNPACKING)
                     {
                         job.State = EJobState.Cancel;
                         job.Progress = 100;
@@ -571,8 +571,8 @@ namespace EvroRo
             
             if(pr != null)
             {
-                // Jobs that are not downloading are deleted and their row removed; a download in
-                // progress is instead handed to the portal to cancel.
+                // Waiting, ready and failed jobs are deleted and their row removed; a package being
+                // unpacked is instead handed to the portal to cancel.
                 if (pr.JobState == EJobState.Wait || pr.JobState == EJobState.Ready ||
                     pr.JobState == EJobState.Cancel || pr.JobState == EJobState.Error)
                 {
@@ -591,7 +591,7 @@ namespace EvroRo
                         this.listBoxLicensing.Items.Remove(hdrItem);
                     }
                 }
-                else if (pr.JobState == EJobState.Downloading)
+                else if (pr.JobState == EJobState.JOB_UNPACKING)
                 {
                     Portal.thisPortal.CancelPackageInstallation();
                 }

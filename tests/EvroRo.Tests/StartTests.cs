@@ -31,6 +31,16 @@ public class StartTests
     }
 
     [Fact]
+    public void UpdaterStandsWhereTheViewerStartsIt()
+    {
+        // CheckForUpdates starts Updates\CTVUpdateInstaller.exe beside EvroRo.exe.
+        string viewerBin = Path.Combine(Bin, "..", "..", "..", "..", "007_EvroRo", "bin", "Debug");
+        Assert.True(File.Exists(Path.Combine(viewerBin, "EvroRo.exe")));
+        Assert.True(File.Exists(Path.Combine(viewerBin, "Updates", "CTVUpdateInstaller.exe")));
+        Assert.True(File.Exists(Path.Combine(viewerBin, "Updates", "EvroRoPackageTransfer.dll")));
+    }
+
+    [Fact]
     public void FreshInstallMakesTheTrainingDatabaseWithNoUsersAndKeepsItLater()
     {
         string path = NewPath("trainingsite.sqlite");

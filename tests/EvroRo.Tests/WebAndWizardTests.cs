@@ -31,6 +31,7 @@ public class WebAndWizardTests
         using (WebClient client = new WebClient())
         {
             Assert.Equal("<p>hello</p>", client.DownloadString(WebFactory.Instance.URL + "/hello.html"));
+            Assert.Contains("LMSInitialize", client.DownloadString(WebFactory.Instance.URL + "/scorm.js"));
             WebException missing = Assert.Throws<WebException>(() => client.DownloadString(WebFactory.Instance.URL + "/missing.html"));
             Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)missing.Response).StatusCode);
         }

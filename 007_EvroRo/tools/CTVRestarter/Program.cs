@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 
 namespace EvroRo.Restarter
 {
@@ -15,8 +17,11 @@ namespace EvroRo.Restarter
         public static int Main(string[] args)
         {
             // only one viewer may run, so the new one starts after the old one has ended
-            foreach (Process running in Process.GetProcessesByName(Viewer))
-                running.WaitForExit();
+            int[] running = Process.GetProcessesByName(Viewer).Select(p => p.Id).ToArray();
+            while (Process.GetProcessesByName(Viewer).Any(p => running.Contains(p.Id)))
+            {
+                Thread.Sleep(500);
+            }
 
             string viewer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Viewer + ".exe");
             Process.Start(new ProcessStartInfo(viewer) { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory });

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 
 namespace EvroRo.PostRun
@@ -42,8 +44,11 @@ namespace EvroRo.PostRun
             // started after this one may already use a reinstalled folder, so it is not waited for
             if (app != null)
             {
-                foreach (Process viewer in Process.GetProcessesByName(app))
-                    viewer.WaitForExit();
+                int[] viewers = Process.GetProcessesByName(app).Select(p => p.Id).ToArray();
+                while (Process.GetProcessesByName(app).Any(p => viewers.Contains(p.Id)))
+                {
+                    Thread.Sleep(500);
+                }
             }
 
             XElement postRun = XElement.Load(file);
