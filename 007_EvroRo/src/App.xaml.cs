@@ -157,9 +157,9 @@ namespace EvroRo
             // Each product has its own catch, so a failure on one does not stop the others.
             try
             {
-              // This relies on the numeric order of the LICENSESTATUS and STATUS values: it
+              // This relies on the numeric order of the ContentLicenseStatus and ContentStatus values: it
               // selects products with an activated or higher license and a content status at or
-              // below install-partial.
+              // below Initialized (usable).
               if ((int)element.ContentLicenseStatus >= (int)ContentLicenseStatus.Activated &&
                   (int)element.ContentStatus <= (int)ContentStatus.Initialized)
               {
