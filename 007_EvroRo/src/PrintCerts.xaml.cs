@@ -63,7 +63,8 @@ namespace EvroRo
 
         private void buttonPrint_Click(object sender, RoutedEventArgs e)
         {
-            DataSetLessonPlan.PrintCertViewRow cert = (DataSetLessonPlan.PrintCertViewRow)((Button)sender).Tag;
+            // The list shows the table's rows through its default view, so the Tag is a DataRowView.
+            DataSetLessonPlan.PrintCertViewRow cert = (DataSetLessonPlan.PrintCertViewRow)((System.Data.DataRowView)((Button)sender).Tag).Row;
             // A module of a product that is not reportable prints in trial mode.
             bool trialMode = (cert.Reportable > 0) ? false : true;
             PrintViewer.Show(PopUpPrintCert, cert.CurriculumName, cert.ModuleName, cert.TimeSpent.ToString() + " minutes",

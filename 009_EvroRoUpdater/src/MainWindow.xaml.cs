@@ -230,7 +230,6 @@ namespace EvroRo.Updater
         }
         private void installUpdates()
         {
-            bool closeAfterInstall = false;
             try
             {
                 // Show the status indicator while installing.
@@ -268,7 +267,7 @@ namespace EvroRo.Updater
                             // specify /S (silent install) argument
                             // to the installer.
                             Process.Start(psi);
-                            closeAfterInstall = true;
+                            this.Close();
                         }
                         else
                         {
@@ -307,7 +306,6 @@ namespace EvroRo.Updater
                 btnCancel.IsEnabled = true;
                 btnLaunchCTV.IsEnabled = true;
             }
-            if (closeAfterInstall) { this.Close(); }
         }
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {

@@ -10,7 +10,6 @@ namespace EvroRo.PackageTransfer
     {
         void Initialize(string connectionString);
         void Commit();
-        bool IsInitialized { get; }
         ITransferJob CreateJob(EPackageType type, string name, string sourceBaseUrl, string sourceFilename, string destinationFilename);
         void QueueJob(ITransferJob job);
         void CancelJob(ITransferJob job);

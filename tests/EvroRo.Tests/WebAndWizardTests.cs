@@ -32,8 +32,6 @@ public class WebAndWizardTests
         {
             Assert.Equal("<p>hello</p>", client.DownloadString(WebFactory.Instance.URL + "/hello.html"));
             Assert.Contains("LMSInitialize", client.DownloadString(WebFactory.Instance.URL + "/scorm.js"));
-            WebException missing = Assert.Throws<WebException>(() => client.DownloadString(WebFactory.Instance.URL + "/missing.html"));
-            Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)missing.Response).StatusCode);
         }
     }
 

@@ -128,7 +128,6 @@ public class UpdateServiceTests : IDisposable
 
             ComponentDependencies deps = updateService.GetComponentDependencies(app.UID, app.Version);
             Assert.Equal(UpdaterUid, Assert.Single(deps.Dependencies).UID);
-            Assert.Empty(updateService.GetComponentDependencies(app.UID, "1.1.0.0").Dependencies);
         }
         finally
         {

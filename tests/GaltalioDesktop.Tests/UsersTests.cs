@@ -3,6 +3,9 @@ using System.Linq;
 using Galtalio.Desktop.Data;
 using Xunit;
 
+// Each manager registers gen_guid with the provider while others may be opening connections.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class UsersTests
 {
     readonly DesktopDataMgrSqlite mgr = new DesktopDataMgrSqlite { SqlConnectionString = "data source=" + TrainingDatabase.Create() };

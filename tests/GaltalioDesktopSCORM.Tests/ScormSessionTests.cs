@@ -17,10 +17,10 @@ public class ScormSessionTests
     public ScormSessionTests()
     {
         connectionString = "data source=" + TrainingDatabase.Create();
-        userId = Insert("insert into Users (LastName, FirstName) values ('Doe', 'Jane')");
-        moduleId = Insert("insert into Module (Name, SupervisorID) values ('Ladders', 7)");
-        Insert("insert into ModuleProperties (PropertyUID, ModuleID, TypeName, Name, Value) values ('p1', " + moduleId + ", 'adlcp', 'masteryscore', '80')");
-        Insert("insert into ModuleProperties (PropertyUID, ModuleID, TypeName, Name, Value) values ('p2', " + moduleId + ", 'adlcp', 'dataFromLMS', 'chapter=2')");
+        userId = Insert("insert into Users (LastName, FirstName) values (@p0, @p1)", "Doe", "Jane");
+        moduleId = Insert("insert into Module (Name, SupervisorID) values (@p0, @p1)", "Ladders", 7);
+        Insert("insert into ModuleProperties (PropertyUID, ModuleID, TypeName, Name, Value) values (@p0, @p1, @p2, @p3, @p4)", "p1", moduleId, "adlcp", "masteryscore", "80");
+        Insert("insert into ModuleProperties (PropertyUID, ModuleID, TypeName, Name, Value) values (@p0, @p1, @p2, @p3, @p4)", "p2", moduleId, "adlcp", "dataFromLMS", "chapter=2");
     }
 
     // As the viewer joins it: its data manager (which registers gen_guid) comes first, then ScormFactory builds the
@@ -46,7 +46,7 @@ public class ScormSessionTests
         Assert.Equal("80", Text(reply, "studentData/c:masteryScore"));
         Assert.Equal("chapter=2", Text(reply, "launchData"));
         Assert.Equal("no-credit", Text(reply, "core/c:credit"));
-        Assert.Equal(1L, Scalar("select count(*) from SCORMRTESession where UserID = " + userId + " and IsComplete = 0"));
+        Assert.Equal(1L, Scalar("select count(*) from SCORMRTESession where UserID = @p0 and IsComplete = 0", userId));
 
         Assert.Equal("201", ErrorCode(service.LMSInitialize("", "x")));
         Assert.Equal("0", ErrorCode(service.LMSInitialize("", "")));
@@ -160,17 +160,20 @@ public class ScormSessionTests
         return session;
     }
 
-    private object Scalar(string sql)
+    private object Scalar(string sql, params object[] values)
     {
         using (SQLiteConnection cn = new SQLiteConnection(connectionString))
         {
             cn.Open();
-            return new SQLiteCommand(sql, cn).ExecuteScalar();
+            SQLiteCommand cmd = new SQLiteCommand(sql, cn);
+            for (int i = 0; i < values.Length; i++)
+                cmd.Parameters.AddWithValue("@p" + i, values[i]);
+            return cmd.ExecuteScalar();
         }
     }
 
-    private int Insert(string sql)
+    private int Insert(string sql, params object[] values)
     {
-        return Convert.ToInt32(Scalar(sql + "; select last_insert_rowid()"));
+        return Convert.ToInt32(Scalar(sql + "; select last_insert_rowid()", values));
     }
 }

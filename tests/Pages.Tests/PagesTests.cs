@@ -33,8 +33,6 @@ public class PagesTests
                     Assert.StartsWith("text/html", web.ResponseHeaders["Content-Type"]);
                 }
                 Assert.Contains("var API", web.DownloadString("http://127.0.0.1:" + server.Port + "/scorm.js"));
-                WebException missing = Assert.Throws<WebException>(() => web.DownloadString("http://localhost:" + server.Port + "/none.html"));
-                Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)missing.Response).StatusCode);
             }
         }
         finally

@@ -325,11 +325,12 @@ FROM TrainingRecords AS TR
 JOIN Users AS U ON U.UserID = TR.TraineeID
 LEFT JOIN Users AS CP ON CP.UserID = TR.CompetentPersonID
 UNION ALL
-SELECT SR.UserID, U.LastName || ', ' || U.FirstName, SR.ApplicableDate, ifnull(A.Name, SR.ModuleName), SR.ModuleName,
-    SV.LastName || ', ' || SV.FirstName, SR.Score, SR.ElapsedTime
+SELECT SR.UserID, U.LastName || ', ' || U.FirstName, SR.ApplicableDate, ifnull(A.Name, SR.ModuleName),
+    ifnull(M.Name, SR.ModuleName), SV.LastName || ', ' || SV.FirstName, SR.Score, SR.ElapsedTime
 FROM SessionResults AS SR
 JOIN Users AS U ON U.UserID = SR.UserID
 LEFT JOIN Activity AS A ON A.ActivityID = SR.ActivityID
+LEFT JOIN Module AS M ON M.ModuleID = SR.ModuleID
 LEFT JOIN Users AS SV ON SV.UserID = SR.SupervisorID;
 
 CREATE VIEW PrintCertView AS
