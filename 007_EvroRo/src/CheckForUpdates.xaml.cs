@@ -206,7 +206,7 @@ namespace EvroRo
 
 			btn.IsEnabled = false;
 
-			UpdateRow row = (((btn.Parent as Grid).Parent) as UpdateRow);
+			UpdateRow row = ((((btn.Parent as Grid).Parent as Border).Parent) as UpdateRow);
 
 			if (row != null)
 			{

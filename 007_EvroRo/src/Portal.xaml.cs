@@ -954,7 +954,10 @@ namespace EvroRo
 
                                 // Product UIDs are stored upper-case; InstallPackage looks them up
                                 // with the same upper-case form, so both must change together.
-                                DataMgrSqliteCTV.Instance.DDM_SetProduct(packageUid.ToString().ToUpper(), name, description, path, strVersion, " ", 0, 0, " ");
+                                // The version "install" has the content manager run the package's
+                                // installer, as SynchronizeManifest does; it then stores the
+                                // package's own version.
+                                DataMgrSqliteCTV.Instance.DDM_SetProduct(packageUid.ToString().ToUpper(), name, description, path, "install", " ", 0, 0, " ");
 
                                 var message = "Content installation succeeded.\r\n\r\n" + result.Message;
                                 resultDialog = new InstallPackageResultDialog(

@@ -531,9 +531,9 @@ namespace EvroRo
         void licensing_btnInstall_Click(object sender, RoutedEventArgs e)
         {
             Button b = (Button)sender;
-            // Assumes the button sits directly in a Grid whose parent is the PackageRow.
+            // The button sits in a Grid, inside the Border of the PackageRow.
             Grid g = (Grid)b.Parent;
-            PackageRow pr = g.Parent as PackageRow;
+            PackageRow pr = (g.Parent as Border).Parent as PackageRow;
             Guid uid = pr.PackageUID;
 
             lockLicenseRows(true);
@@ -567,7 +567,7 @@ namespace EvroRo
             Button b = (Button)sender;
             b.IsEnabled = false;
             Grid g = (Grid)b.Parent;
-            PackageRow pr = g.Parent as PackageRow;
+            PackageRow pr = (g.Parent as Border).Parent as PackageRow;
             
             if(pr != null)
             {
