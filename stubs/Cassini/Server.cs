@@ -1,7 +1,8 @@
 // Stand-in for the Cassini local web server, which cannot be had: only the members that EvroRo's
 // WebFactory calls. It serves the files of the content folder over HTTP on the loopback address
 // at the given port (0 picks a free one), a folder by its index.html; ASP.NET pages such as
-// presenter.aspx are sent as they are, not run.
+// presenter.aspx are sent as they are, not run. A path that is no file of the folder is answered
+// from the content database that dbContent holds, table Pages (Path, Data): see DBContent.cs.
 using System;
 using System.IO;
 using System.Net;
@@ -93,13 +94,29 @@ namespace Cassini
                 if (Directory.Exists(file))
                     file = Path.Combine(file, "index.html");
 
-                if (!file.StartsWith(physicalPath, StringComparison.OrdinalIgnoreCase) || !File.Exists(file))
+                byte[] body = null;
+                if (file.StartsWith(physicalPath, StringComparison.OrdinalIgnoreCase) && File.Exists(file))
+                {
+                    body = File.ReadAllBytes(file);
+                }
+                else if (content != null)
+                {
+                    // A page of the content database, a folder by its index.html.
+                    file = relative.Replace('\\', '/').Trim('/');
+                    body = content.GetPage(file);
+                    if (body == null)
+                    {
+                        file += "/index.html";
+                        body = content.GetPage(file);
+                    }
+                }
+
+                if (body == null)
                 {
                     response.StatusCode = 404;
                 }
                 else
                 {
-                    byte[] body = File.ReadAllBytes(file);
                     response.ContentType = ContentType(file);
                     response.ContentLength64 = body.Length;
                     response.OutputStream.Write(body, 0, body.Length);

@@ -15,17 +15,8 @@ using Xunit;
 /// </summary>
 public class ContentManagerFactoryTests
 {
-    const string ProductUID = "5F0C2A6E-3B7D-4E21-9A4C-8D1E6B2F7A90";
-    const string ModuleUID = "b1a0e6d2-0000-4000-8000-000000000001";
-    static readonly byte[] Key = Encoding.ASCII.GetBytes("installation content key");
+    const string ProductUID = TestPackage.ProductUID;
     readonly DataMgrSqliteCTV mgr = DataMgrSqliteCTV.Instance;
-
-    static ContentManagerFactoryTests()
-    {
-        string keyFile = Path.Combine(Path.GetTempPath(), "content-" + Guid.NewGuid().ToString("N") + ".key");
-        File.WriteAllBytes(keyFile, Key);
-        Environment.SetEnvironmentVariable("CDE_ContentKeyFile", keyFile);
-    }
 
     public ContentManagerFactoryTests()
     {
@@ -64,30 +55,9 @@ public class ContentManagerFactoryTests
         }
     }
 
-    // A package folder as the unpacking leaves it: the assembly, its encrypted content.manifest and
-    // the module database that the manifest names.
     static string Package()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "package-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        string dll = Path.Combine(dir, "TestContentPackage.dll");
-        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestContentPackage.dll"), dll);
-        Execute(Path.Combine(dir, "content.manifest"), Key,
-            "CREATE TABLE Manifest (Identifier text, FileName text, AccessKey text); INSERT INTO Manifest VALUES ('" + ModuleUID + "', 'module.db', 'access')");
-        Execute(Path.Combine(dir, "module.db"), MD5.Create().ComputeHash(Encoding.ASCII.GetBytes(ModuleUID + "access")),
-            "CREATE TABLE Lesson (Title text)");
-        return dll;
-    }
-
-    static void Execute(string file, byte[] key, string sql)
-    {
-        using (var conn = new SQLiteConnection("data source=" + file))
-        {
-            conn.SetPassword(key);
-            conn.Open();
-            using (var cmd = new SQLiteCommand(sql, conn))
-                cmd.ExecuteNonQuery();
-        }
+        return TestPackage.Create(TestPackage.Key, "<html><body>Lesson one</body></html>");
     }
 
     void Insert(string sql)

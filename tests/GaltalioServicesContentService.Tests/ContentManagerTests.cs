@@ -17,16 +17,9 @@ using Xunit;
 public class ContentManagerTests
 {
     const string ProductUID = "5f0c2a6e-3b7d-4e21-9a4c-8d1e6b2f7a90";
-    const string ModuleUID = "b1a0e6d2-0000-4000-8000-000000000001";
-    static readonly byte[] Key = Encoding.ASCII.GetBytes("installation content key");
+    const string ModuleUID = TestPackage.ModuleUID;
+    static readonly byte[] Key = TestPackage.Key;
     readonly string db = TrainingDatabase.Create();
-
-    static ContentManagerTests()
-    {
-        string keyFile = Path.Combine(Path.GetTempPath(), "content-" + Guid.NewGuid().ToString("N") + ".key");
-        File.WriteAllBytes(keyFile, Key);
-        Environment.SetEnvironmentVariable("CDE_ContentKeyFile", keyFile);
-    }
 
     [Fact]
     public void LoadEnablesAGoodPackageAndLeavesFailedOnesInTheirErrorState()
@@ -121,8 +114,8 @@ public class ContentManagerTests
         using (IDbConnection conn = manager.ProductContentProvider.GetModuleDBConnection(ModuleUID, out type))
         using (IDbCommand cmd = conn.CreateCommand())
         {
-            cmd.CommandText = "SELECT Title FROM Lesson";
-            Assert.Equal("Lesson one", cmd.ExecuteScalar());
+            cmd.CommandText = "SELECT Data FROM Pages";
+            Assert.Contains("Lesson one", Encoding.UTF8.GetString((byte[])cmd.ExecuteScalar()));
         }
         Assert.Equal(typeof(SQLiteConnection), type);
         Assert.Throws<ContentServiceException>(() => manager.ProductContentProvider.GetModuleDBConnection("unknown", out type));
@@ -155,20 +148,9 @@ public class ContentManagerTests
         return manager;
     }
 
-    // A package folder as a download leaves it: the assembly, its encrypted content.manifest and
-    // the module database that the manifest names.
     static string Package(byte[] key)
     {
-        string dir = Path.Combine(Path.GetTempPath(), "package-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        string dll = Path.Combine(dir, "TestContentPackage.dll");
-        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestContentPackage.dll"), dll);
-        Execute(Path.Combine(dir, "content.manifest"), key,
-            "CREATE TABLE Manifest (Identifier text, FileName text, AccessKey text); INSERT INTO Manifest VALUES (@p0, @p1, @p2)",
-            ModuleUID, "module.db", "access");
-        Execute(Path.Combine(dir, "module.db"), MD5.Create().ComputeHash(Encoding.ASCII.GetBytes(ModuleUID + "access")),
-            "CREATE TABLE Lesson (Title text); INSERT INTO Lesson VALUES (@p0)", "Lesson one");
-        return dll;
+        return TestPackage.Create(key, "<html><body>Lesson one</body></html>");
     }
 
     void AddProduct(string uid, string path, string version)
@@ -203,17 +185,6 @@ public class ContentManagerTests
 
     static void Execute(string file, byte[] key, string sql, params object[] values)
     {
-        using (var conn = new SQLiteConnection("data source=" + file))
-        {
-            if (key != null)
-                conn.SetPassword(key);
-            conn.Open();
-            using (var cmd = new SQLiteCommand(sql, conn))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                cmd.ExecuteNonQuery();
-            }
-        }
+        TestPackage.Execute(file, key, sql, values);
     }
 }

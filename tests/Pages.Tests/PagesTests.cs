@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,8 @@ using System.Net;
 using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
+using EvroRo;
+using EvroRo.Data;
 using Galtalio.Desktop.Data;
 using Galtalio.Desktop.SCORM;
 using Xunit;
@@ -59,20 +62,45 @@ api.LMSCommit('');
 api.LMSFinish('');";
 
     [Theory]
-    [InlineData("SCORMContainer.html", "", "x")]
-    [InlineData("user/SCORMContainer.html", "&width=800&height=60%", "800pxx60%")]
-    public void LaunchingACourseRunsTheSessionThroughTheRteAndStoresTheResult(string container, string size, string frame)
+    [InlineData("SCORMContainer.html", "", "x", 0)]
+    [InlineData("user/SCORMContainer.html", "&width=800&height=60%", "800pxx60%", 7)]
+    public void LaunchingACourseRunsTheSessionThroughTheRteAndStoresTheResult(string container, string size, string frame, int supervisor)
     {
         string connectionString = "data source=" + TrainingDatabase.Create();
         int userId = Insert(connectionString, "insert into Users (LastName, FirstName) values ('Doe', 'Jane')");
-        int moduleId = Insert(connectionString, "insert into Module (Name, SupervisorID) values ('Ladders', 7)");
-        Insert(connectionString, "insert into ModuleProperties (PropertyUID, ModuleID, TypeName, Name, Value) values ('p1', " + moduleId + ", 'adlcp', 'masteryscore', '80')");
         new DesktopDataMgrSqlite { SqlConnectionString = connectionString };
         SCORMRTE12Service service = new SCORMRTE12Service(connectionString);
         service.Initialize();
+        string sco = "<html><body><script>" + Sco + "</script></body></html>";
 
         using (Browser browser = new Browser())
         {
+            int moduleId;
+            string url = "course/sco.html";
+            if (size == "")
+            {
+                // A module of an installed package, launched as Portal launches it: the page comes
+                // from the module's database.
+                DataMgrSqliteCTV.Instance.SqlConnectionString = connectionString;
+                DataMgrSqliteCTV.Instance.DDM_SetProduct(TestPackage.ProductUID, "Test", "", TestPackage.Create(TestPackage.Key, sco), "install", " ", 0, 0, " ");
+                ContentManagerFactory factory = ContentManagerFactory.Instance;
+                DataSetLessonPlan.LessonPlanViewDataTable plan = new DataSetLessonPlan.LessonPlanViewDataTable();
+                DataMgrSqliteCTV.Instance.DDM_GetLessonPlan(userId, plan);
+                DataSetLessonPlan.LessonPlanViewRow module = plan.Single();
+                Type type;
+                IDbConnection moduleDb = factory.ContentMgr.ProductContentProvider.GetModuleDBConnection(module.ModuleUID, out type);
+                browser.Server.dbContent.SetContentDB(moduleDb, type);
+                moduleId = module.ModuleID;
+                url = module.URL;
+            }
+            else
+            {
+                moduleId = Insert(connectionString, "insert into Module (Name, SupervisorID) values ('Ladders', 7)");
+                string course = Path.Combine(Path.GetDirectoryName(Path.Combine(browser.Root, container)), "course");
+                Directory.CreateDirectory(course);
+                File.WriteAllText(Path.Combine(course, "sco.html"), sco);
+            }
+            Insert(connectionString, "insert into ModuleProperties (PropertyUID, ModuleID, TypeName, Name, Value) values ('p1', " + moduleId + ", 'adlcp', 'masteryscore', '80')");
             // As ScriptingObject passes the page's calls on, for curriculum 3 and activity 4.
             browser.Handle = call =>
             {
@@ -87,12 +115,9 @@ api.LMSFinish('');";
                 }
                 return "";
             };
-            string course = Path.Combine(Path.GetDirectoryName(Path.Combine(browser.Root, container)), "course");
-            Directory.CreateDirectory(course);
-            File.WriteAllText(Path.Combine(course, "sco.html"), "<html><body><script>" + Sco + "</script></body></html>");
             browser.Prepare(container, "");
 
-            string dom = browser.Open("/" + container + "?userid=" + userId + "&moduleid=" + moduleId + "&url=course/sco.html" + size);
+            string dom = browser.Open("/" + container + "?userid=" + userId + "&moduleid=" + moduleId + "&url=" + url + size);
 
             Assert.Contains("The lesson has finished", dom);
             Assert.Equal("InitializeRTESession LMSInitialize LMSCommit:false LMSCommit:true",
@@ -101,7 +126,7 @@ api.LMSFinish('');";
             finished.LoadXml(browser.Calls[3][3]);
             Assert.Equal("Doe, Jane|403|Element is read only|404|201|1|" + frame, finished.SelectSingleNode("//*[local-name()='lessonLocation']").InnerText);
         }
-        Assert.Equal("90|80|passed|7", Scalar(connectionString, "select Score || '|' || MasteryScore || '|' || SCORMLessonStatus || '|' || SupervisorID from SessionResults"));
+        Assert.Equal("90|80|passed|" + supervisor, Scalar(connectionString, "select Score || '|' || MasteryScore || '|' || SCORMLessonStatus || '|' || SupervisorID from SessionResults"));
         Assert.Equal("q1|correct", Scalar(connectionString, "select Interaction || '|' || InteractionState from SessionInteractions"));
         Assert.Equal("1|10|passed", Scalar(connectionString, "select IsComplete || '|' || TimeSpent || '|' || LessonStatus from SCORMRTESession"));
     }
@@ -184,8 +209,13 @@ button.click();");
     {
         using (Browser browser = new Browser())
         {
-            Directory.CreateDirectory(Path.Combine(browser.Root, "Ladders", "Module1"));
-            File.WriteAllText(Path.Combine(browser.Root, "Ladders", "Module1", "index.html"), "<html><body>slides</body></html>");
+            // The module folder is a folder of the module's database, as Portal hands it on.
+            string db = Path.Combine(Path.GetTempPath(), "module-" + Guid.NewGuid().ToString("N") + ".db");
+            TestPackage.Execute(db, null, "CREATE TABLE Pages (Path TEXT PRIMARY KEY, Data BLOB); INSERT INTO Pages VALUES (@p0, @p1)",
+                "Ladders/Module1/index.html", System.Text.Encoding.UTF8.GetBytes("<html><body>slides</body></html>"));
+            SQLiteConnection moduleDb = new SQLiteConnection("data source=" + db);
+            moduleDb.Open();
+            browser.Server.dbContent.SetContentDB(moduleDb, typeof(SQLiteConnection));
             browser.Prepare("presenter.aspx", "");
 
             string dom = browser.Open("/presenter.aspx?path=Ladders%5CModule1&host=127.0.0.1&port=" + browser.Server.Port + "&mode=TRIAL");

@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("EvroRo.Tests")]
+[assembly: InternalsVisibleTo("Pages.Tests")]
