@@ -142,9 +142,13 @@ namespace Galtalio.Desktop.SCORM
 							session.SetNodeText(propsMap2[typeNameKey], property.InnerText);
 						}
 					}
+					// Stored at once, so a first visit left without a commit keeps them.
+					SCORMRTEDataMgr.SCORMRTESession_Update(session, null);
 				}
 				else
 				{
+					// Each visit counts its own session time from zero.
+					session.SetNodeText("/scorm:session/scorm:cmi/scorm:core/scorm:sessionTime", "0000:00:00");
 					// update existing session entry state
 					string exitStatus = session.GetNodeText("/scorm:session/scorm:cmi/scorm:core/scorm:exit");
 					// Only a previous "suspend" exit resumes; any other exit clears entry.

@@ -99,6 +99,11 @@ public class DataMgrSqliteCTVTests
         plan.Clear();
         mgr.DDM_GetLessonPlan(other, plan);
         Assert.Empty(plan);
+
+        // Uninstalling the imported course deletes its product; its module leaves the plan.
+        mgr.DDM_DeleteProduct(productID);
+        mgr.DDM_GetLessonPlan(user, plan);
+        Assert.Empty(plan);
     }
 
     [Fact]
@@ -151,7 +156,7 @@ public class DataMgrSqliteCTVTests
         int ann = AddUser("Ann", "Lee");
         int bob = AddUser("Bob", "Ray");
         DateTime day = new DateTime(2026, 3, 10, 14, 0, 0);
-        mgr.DDM_SetTrainingRecord(ann, bob, "Forklift", "Basic", "Yard", 30, "90", day, bob);
+        mgr.DDM_SetTrainingRecord(ann, bob, "Forklift", "Basic", "Yard", 30, "NA", day, bob);
         Scalar("insert into SessionResults (UserID, SupervisorID, ModuleName, Score, ElapsedTime, SCORMLessonStatus, ApplicableDate) values (" + bob + ", " + ann + ", 'Ladders', 85, 20, 'passed', '2026-03-10 12:00:00')");
         Scalar("insert into SessionResults (UserID, ModuleName, Score, SCORMLessonStatus, ApplicableDate) values (" + bob + ", 'Old', 50, 'failed', '2025-01-01 12:00:00')");
 
@@ -164,6 +169,7 @@ public class DataMgrSqliteCTVTests
         Assert.Equal("Forklift", record.Activity);
         Assert.Equal("Ray, Bob", record.CompetentPerson);
         Assert.Equal(30, record.Duration);
+        Assert.Equal("NA", record.Score);
         var result = report.Last();
         Assert.Equal("Ladders", result.Description);
         Assert.Equal("85", result.Score);

@@ -61,18 +61,31 @@ public class ScormSessionTests
         service.LMSInitialize("", "");
         Set(session, "core/c:exit", "suspend");
         Set(session, "core/c:totalTime", "0001:05:30");
+        Set(session, "core/c:sessionTime", "0001:05:30");
 
         Assert.Equal("true", Load(service.LMSCommit("", "", session.OuterXml, false)).DocumentElement.GetAttribute("result"));
         Assert.Equal(65L, Scalar("select TimeSpent from SCORMRTESession"));
 
-        XmlDocument resumed = Load(Start().InitializeRTESession("", userId, 3, 4, moduleId, ""));
+        service = Start();
+        XmlDocument resumed = Load(service.InitializeRTESession("", userId, 3, 4, moduleId, ""));
         Assert.Equal(session.DocumentElement.GetAttribute("sessionid"), ((XmlElement)resumed.DocumentElement.SelectSingleNode("*[local-name()='session']")).GetAttribute("sessionid"));
         Assert.Equal("resume", Text(resumed, "core/c:entry"));
+
+        // Finished without a session time; as the page's LMSFinish does, the session time is added
+        // to the total.
+        session = Posted(resumed.OuterXml);
+        service.LMSInitialize("", "");
+        TimeSpan total = TimeSpan.Parse(Text(session, "core/c:totalTime")) + TimeSpan.Parse(Text(session, "core/c:sessionTime"));
+        Set(session, "core/c:totalTime", ((int)total.TotalHours).ToString("0000") + total.ToString(@"\:mm\:ss"));
+        service.LMSCommit("", "", session.OuterXml, true);
+        Assert.Equal("65|0", Scalar("select TimeSpent || '|' || (select group_concat(ElapsedTime) from SCORMLaunchHistory) from SCORMRTESession"));
     }
 
     [Fact]
     public void FinishGradesAgainstTheMasteryScoreAndRecordsTheResults()
     {
+        // A first visit left without a commit; the next visit is graded all the same.
+        Start().InitializeRTESession("", userId, 3, 4, moduleId, "");
         SCORMRTE12Service service = Start();
         XmlDocument session = Posted(service.InitializeRTESession("", userId, 3, 4, moduleId, ""));
         Assert.Equal("301", ErrorCode(service.LMSCommit("", "", session.OuterXml, true)));

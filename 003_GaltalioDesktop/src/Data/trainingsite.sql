@@ -270,7 +270,8 @@ JOIN ActivityModules AS AM ON AM.ActivityID = A.ActivityID
 JOIN Module AS M ON M.ModuleID = AM.ModuleID
 LEFT JOIN Product AS P ON P.ProductID = M.ProductID
 LEFT JOIN SCORMRTESession AS S ON S.SessionID = (SELECT max(SessionID) FROM SCORMRTESession
-    WHERE UserID = UC.UserID AND ModuleID = M.ModuleID);
+    WHERE UserID = UC.UserID AND ModuleID = M.ModuleID)
+WHERE M.ProductID IS NULL OR P.ProductID IS NOT NULL;
 
 CREATE VIEW vwLessonPlan AS SELECT * FROM LessonPlanView;
 
@@ -326,7 +327,7 @@ JOIN Users AS U ON U.UserID = TR.TraineeID
 LEFT JOIN Users AS CP ON CP.UserID = TR.CompetentPersonID
 UNION ALL
 SELECT SR.UserID, U.LastName || ', ' || U.FirstName, SR.ApplicableDate, ifnull(A.Name, SR.ModuleName),
-    ifnull(M.Name, SR.ModuleName), SV.LastName || ', ' || SV.FirstName, SR.Score, SR.ElapsedTime
+    ifnull(M.Name, SR.ModuleName), SV.LastName || ', ' || SV.FirstName, CAST(SR.Score AS TEXT), SR.ElapsedTime
 FROM SessionResults AS SR
 JOIN Users AS U ON U.UserID = SR.UserID
 LEFT JOIN Activity AS A ON A.ActivityID = SR.ActivityID
