@@ -1,9 +1,6 @@
 using System;
 using System.Data.SQLite;
-using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using EvroRo;
 using EvroRo.Data;
 using Galtalio.Services.Content.Providable;

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SQLite;
-using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using Galtalio.Desktop.Utils;
 using Galtalio.Services.Content.Providable;
