@@ -148,7 +148,7 @@ namespace EvroRo
             comboBoxName.Items.Add(cbi);
           }
         }
-        if (rows.Length <= 0)
+        if (comboBoxName.Items.Count <= 0)
         {
           nousers = true;
         }
@@ -301,6 +301,8 @@ namespace EvroRo
       {
         RegistryKey rkey = null;
         rkey = Registry.CurrentUser.OpenSubKey(ConfigurationSettings.AppSettings["registry_path"].ToString() + @"\firstrun");
+        if (rkey != null)
+          rkey.Close();
         if ((rkey != null)||(this.nousers))
         {
           if (!firstStart)
@@ -410,18 +412,24 @@ namespace EvroRo
     Login.VerifyPswd verifyPassword(string asciPswd)
     {
       VerifyPswd matchStatus = VerifyPswd.NegativeMatch;
-      string pswdQuest = Passwords.HashPassword(passwordBoxPswd.Password);
-      if (pswdQuest == asciPswd)
+      if (Passwords.VerifyPassword(passwordBoxPswd.Password, asciPswd))
       {
         matchStatus = VerifyPswd.PositiveMatch;
       }
       // allow the user to reset their password if in emergency recovery mode.
       // The recovery code is built from the lower case UserName followed by today's
-      // short date with all slashes removed, run thru the HashPassword function;
-      // 12 characters starting at offset 3 of the hash form the code.
-      if (recoveryMode && matchStatus != VerifyPswd.PositiveMatch)
+      // short date with all slashes removed, run thru an HMAC-SHA256 keyed with this installation's
+      // recovery_key setting; 12 characters starting at offset 3 of its hex form the code.
+      // Without a recovery_key no code is accepted.
+      string recoveryKey = ConfigurationSettings.AppSettings["recovery_key"];
+      if (recoveryMode && matchStatus != VerifyPswd.PositiveMatch && !String.IsNullOrEmpty(recoveryKey))
       {
-        if (passwordBoxPswd.Password == Passwords.HashPassword(userrow.UserName.ToLower() + DateTime.Now.ToShortDateString().Replace(@"/", "")).Substring(3, 12))
+        string recoveryCode;
+        using (System.Security.Cryptography.HMACSHA256 hmac = new System.Security.Cryptography.HMACSHA256(Encoding.UTF8.GetBytes(recoveryKey)))
+        {
+          recoveryCode = Bytes2Hex(hmac.ComputeHash(Encoding.UTF8.GetBytes(userrow.UserName.ToLower() + DateTime.Now.ToShortDateString().Replace(@"/", "")))).Substring(3, 12);
+        }
+        if (passwordBoxPswd.Password == recoveryCode)
         {
           // yes, recover the password by showing the EDIT user dialog
           recoverPassword();

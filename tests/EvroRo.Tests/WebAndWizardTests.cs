@@ -66,7 +66,7 @@ public class WebAndWizardTests
         dsUsers.vwUsersRow user = Finish(WizardProcessor.Wizards.FirstRun, "Sean", "O'Neil");
 
         Assert.Equal("soneil1", user.UserName);
-        Assert.Equal(Passwords.HashPassword("secret"), Scalar("select Password from Users where UserID = " + user.UserID));
+        Assert.True(Passwords.VerifyPassword("secret", (string)Scalar("select Password from Users where UserID = " + user.UserID)));
         Assert.Equal((long)curricula, Scalar("select count(*) from UserCurricula where UserID = " + user.UserID));
         Assert.Equal("Administrator", Scalar("select Name from Permission join Role on Role.RoleID = Permission.RoleID where UserID = " + user.UserID));
         Assert.Null(Registry.CurrentUser.OpenSubKey(firstRunKey));

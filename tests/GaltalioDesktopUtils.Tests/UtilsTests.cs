@@ -69,8 +69,13 @@ public class UtilsTests
     }
 
     [Fact]
-    public void HashPasswordIsTheUpperCaseHexOfTheSha1()
+    public void HashPasswordIsSaltedAndAStoredSha1StillVerifies()
     {
-        Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", Passwords.HashPassword("abc"));
+        string hash = Passwords.HashPassword("abc");
+        Assert.NotEqual(hash, Passwords.HashPassword("abc"));
+        Assert.True(Passwords.VerifyPassword("abc", hash));
+        Assert.False(Passwords.VerifyPassword("abd", hash));
+        Assert.True(Passwords.VerifyPassword("abc", "A9993E364706816ABA3E25717850C26C9CD0D89D"));
+        Assert.False(Passwords.VerifyPassword("abd", "A9993E364706816ABA3E25717850C26C9CD0D89D"));
     }
 }
