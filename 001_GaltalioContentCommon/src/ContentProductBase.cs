@@ -38,8 +38,9 @@ namespace Galtalio.Content.Common
 
         public void Dispose()
         {
-            // Throws if Initialize was never called, because the data factory is created there.
-            _dataFactory.Dispose();
+            // The data factory exists only once Initialize has created it.
+            if (_dataFactory != null)
+                _dataFactory.Dispose();
         }
         
         protected List<string> ModuleUIDs
@@ -119,7 +120,15 @@ namespace Galtalio.Content.Common
                     // Each database's password is the MD5 of its identifier followed by its access
                     // key, for example Identifier "A" and AccessKey "B" hash the string "AB".
                     connection.SetPassword(HashIt(dr.Identifier + dr.AccessKey));
-                    connection.Open();
+                    try
+                    {
+                        connection.Open();
+                    }
+                    catch
+                    {
+                        connection.Dispose();
+                        throw;
+                    }
                     conn = connection;
                 }
             }

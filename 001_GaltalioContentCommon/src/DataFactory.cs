@@ -22,7 +22,15 @@ namespace Galtalio.Content.Common
             _conn.ConnectionString = _connectionString;
             // The password must be set before Open, or the encrypted database cannot be read.
             _conn.SetPassword(_key);
-            _conn.Open();
+            try
+            {
+                _conn.Open();
+            }
+            catch
+            {
+                _conn.Dispose();
+                throw;
+            }
         }
 
         public void Dispose()

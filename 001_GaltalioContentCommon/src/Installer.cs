@@ -63,7 +63,8 @@ namespace Galtalio.Content.Common
             {
                 // Rolls back and clears the helper, so the later Dispose finds no transaction and
                 // only nulls fields.
-                _helper.Finish(false);
+                if (_helper != null)
+                    _helper.Finish(false);
                 // Rethrowing with "throw exp" resets the stack trace to this line.
                 throw exp;
             }
@@ -76,7 +77,8 @@ namespace Galtalio.Content.Common
         /// </summary>
         public virtual void Dispose()
         {
-            _helper.Finish(true);
+            if (_helper != null)
+                _helper.Finish(true);
         }
 
         #endregion

@@ -50,7 +50,8 @@ namespace Galtalio.Content.Common
             }
             catch (Exception exp)
             {
-                _helper.Finish(false);
+                if (_helper != null)
+                    _helper.Finish(false);
                 throw exp;
             }
             return result;
@@ -62,7 +63,8 @@ namespace Galtalio.Content.Common
         /// </summary>
         public virtual void Dispose()
         {
-            _helper.Finish(true);
+            if (_helper != null)
+                _helper.Finish(true);
         }
 
         #endregion

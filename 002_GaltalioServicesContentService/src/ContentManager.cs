@@ -137,21 +137,23 @@ namespace Galtalio.Services.Content.Service {
 					if(GetUserDB != null && (pRow.Version.ToLower() == "install" || pRow.Version.ToLower() == "uninstall")) {
 						IDbConnection userDb = GetUserDB();
 
-						// A successful uninstall sets success to false, so the plug-in is not
-						// registered and its row keeps the "uninstalled" version instead of the
-						// manager's version.
-						if(pRow.Version.ToLower() == "uninstall") {
-							if(manager.Uninstall(userDb)) {
-								pRow.Version = "uninstalled";
-								pRow.Note += "\n->uninstalled";
-								success = false;
+						try {
+							// A successful uninstall sets success to false, so the plug-in is not
+							// registered and its row keeps the "uninstalled" version instead of the
+							// manager's version.
+							if(pRow.Version.ToLower() == "uninstall") {
+								if(manager.Uninstall(userDb)) {
+									pRow.Version = "uninstalled";
+									pRow.Note += "\n->uninstalled";
+									success = false;
+								}
 							}
+							else
+								success = manager.Install(userDb);
 						}
-						else
-							success = manager.Install(userDb);
-						
-						
-						userDb.Close();
+						finally {
+							userDb.Close();
+						}
 						userDb = null;
 					}
 

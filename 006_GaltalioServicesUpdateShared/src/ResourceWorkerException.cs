@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 
 namespace Galtalio.Services.Update.Shared
 {
+    [Serializable]
     public class ResourceWorkerException : Exception
     {
         public ResourceWorkerException(string msg, Exception ex) : base(msg, ex) { }
