@@ -119,6 +119,7 @@ namespace EvroRo
 		private void checkForUpdates_Loaded(object sender, RoutedEventArgs e)
 		{
 			fillUpdatesList();
+			timer.Start();
 		}
 
 		#region popupSelectUpdates
@@ -247,7 +248,7 @@ namespace EvroRo
 		private void tmr_Callback(Object sender, EventArgs e)
 		{
 			// The timer stops itself once the control is unloaded, so no transfer processing runs
-			// for a page that is not shown.
+			// for a page that is not shown; the Loaded handler starts it again.
 			if (this.IsLoaded)
 			{
 				processUpdates();
@@ -351,7 +352,8 @@ namespace EvroRo
 							// Only the entry named "trainingsite.sqlite" is extracted, overwriting
 							// the live file; a backup zip without that entry makes this step throw
 							// and the catch below reports it.
-							using (ZipFile zip = ZipFile.Read(openDlg.OpenFile()))
+							using (System.IO.Stream backup = openDlg.OpenFile())
+							using (ZipFile zip = ZipFile.Read(backup))
 							{
 								zip.Extract("trainingsite.sqlite", System.IO.Path.GetDirectoryName(PathHelper.GetSqlitePath()), true);
 							}
@@ -491,6 +493,7 @@ namespace EvroRo
 							}
 							else
 							{
+								currentUpdateJobs.Remove(row.PackageUID);
 								itemsToRemove.Add(lbi);
 							}
 

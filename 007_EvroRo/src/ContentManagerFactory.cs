@@ -182,7 +182,7 @@ namespace EvroRo
 
     public void UnInstallListAdd(string uid, string path)
     {
-      this.uninstallProducts.Add(uid.ToUpper(), path);
+      this.uninstallProducts[uid.ToUpper()] = path;
     }
     #endregion
     #region IDisposable
@@ -226,6 +226,7 @@ namespace EvroRo
           System.Diagnostics.ProcessStartInfo prcStart = new System.Diagnostics.ProcessStartInfo(program, param);
           prc.StartInfo = prcStart;
           prc.Start();
+          prc.Dispose();
         }
         catch (Exception err)
         {

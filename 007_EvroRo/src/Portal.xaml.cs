@@ -204,11 +204,11 @@ namespace EvroRo
         {
             try
             {
-                adminPage.ShowLicensing();
-
                 Timer timer = (System.Windows.Forms.Timer)sender;
                 // Stopped straight away so the tick runs only once, even if the code below throws.
                 timer.Stop();
+                adminPage.ShowLicensing();
+
                 string xml = timer.Tag.ToString();
                 XElement xe = XElement.Parse(xml);
 
@@ -458,6 +458,7 @@ namespace EvroRo
             RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"Software\Galtalio\CTV");
             InstallPath = (string)reg.GetValue("install_path");
             AppDataPath = (string)reg.GetValue("appdata_path");
+            reg.Close();
 
             //
             // Let's validate our product manifest.
@@ -627,6 +628,7 @@ namespace EvroRo
                         reg.SetValue("prev_left", (int)this.Left, RegistryValueKind.DWord);
                         reg.SetValue("prev_top", (int)this.Top, RegistryValueKind.DWord);
                     }
+                    reg.Close();
                 }
             }
             catch (Exception e)
@@ -654,6 +656,7 @@ namespace EvroRo
                         int l = Convert.ToInt32(reg.GetValue("prev_left", (int)Left));
                         int t = Convert.ToInt32(reg.GetValue("prev_top", (int)Top));
                         WindowState s = (WindowState)Convert.ToInt32(reg.GetValue("prev_state", 0));
+                        reg.Close();
 
                         // Use available desktop as final defense against odd window sizes.
                         //

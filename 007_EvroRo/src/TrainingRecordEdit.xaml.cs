@@ -256,7 +256,7 @@ namespace EvroRo
 
                 // durationInt stays 0 when parsing fails, but saving is then blocked by the error
                 // message.
-                if ((textBoxDuration.Text.Length <= 0) || (Int32.TryParse(textBoxDuration.Text, out durationInt) == false))
+                if ((textBoxDuration.Text.Length <= 0) || (Int32.TryParse(textBoxDuration.Text, out durationInt) == false) || (durationInt <= 0))
                 {
                     errMessage += "-Duration must be a positive number of minutes.\n";
                 }
@@ -285,7 +285,7 @@ namespace EvroRo
                     durationInt,
                     textBoxScore.Text,
                     datePickerCompleted.CurrentlySelectedDate,
-                    EvroRo.Login.UserIdLoggedIn);
+                    Convert.ToInt32(textBoxCreatedBy.Tag));
 
                 // The replacement row is written before the old one is deleted, so if the insert
                 // throws, the original record is still there. An edit is always a new row plus a

@@ -108,6 +108,10 @@ namespace EvroRo
                 // from it sorts by property name through the row's type descriptor; the column
                 // names in headerLookup must match typed row properties.
                 listViewUsers.ItemsSource = dataSetUsers.vwUsers.Select("", "FullName ASC");
+                // The new source has no sort of its own, so the column sort the header shows is
+                // applied again.
+                if (_lastHeaderClicked != null)
+                    Sort(headerLookup[_lastHeaderClicked.Column.Header as string].ToString(), _lastDirection);
 
             }
             catch (Exception err)

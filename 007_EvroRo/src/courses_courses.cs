@@ -112,7 +112,8 @@ namespace EvroRo
                         else
                         {
                             // A package row whose job no longer exists in the transfer manager is
-                            // removed from the list.
+                            // removed from the list and from the map.
+                            currentContentJobs.Remove(pr.PackageUID);
                             rowsToRemove.Add(row);
                         }
                     }

@@ -105,9 +105,9 @@ namespace EvroRo
                     addCurriculumRow(row);
                 }
 
-                // A new curriculum whose first activity ID matches the previous activity would get
-                // no activity header.
-                if (aID != row.ActivityID)
+                // A new curriculum always gets an activity header, even when its first activity ID
+                // matches the previous activity.
+                if (aID != row.ActivityID || cID != row.CurriculumID)
                 {
                     addActivityRow(row);
                 }

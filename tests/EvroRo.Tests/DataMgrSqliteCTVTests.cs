@@ -1,7 +1,9 @@
 using System;
 using System.Data.SQLite;
+using System.IO;
 using System.Linq;
 using EvroRo.Data;
+using EvroRo.Utils;
 using Galtalio.Desktop.Data;
 using Galtalio.Services.Content.Providable;
 using Galtalio.Services.Content.Service.Data;
@@ -104,6 +106,36 @@ public class DataMgrSqliteCTVTests
         mgr.DDM_DeleteProduct(productID);
         mgr.DDM_GetLessonPlan(user, plan);
         Assert.Empty(plan);
+    }
+
+    [Fact]
+    public void AfterAnImportTheWindowsUserIsAnAdministratorOnlyAsAWholeMemberName()
+    {
+        // SCORMImporter asks net.exe for the administrators group; here a script stands in for it.
+        string bin = Path.Combine(Path.GetTempPath(), "evroro-net-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(bin);
+        File.WriteAllText(Path.Combine(bin, "net.exe"), "#!/bin/sh\ncat \"$(dirname \"$0\")/listing\"\n");
+        System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "net.exe")).WaitForExit();
+        string path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
+        try
+        {
+            File.WriteAllText(Path.Combine(bin, "listing"), Listing("Administrator", Environment.UserName + "2"));
+            Assert.False(WindowsUserHelper.isWindowsUserAdmin());
+            File.WriteAllText(Path.Combine(bin, "listing"), Listing("Administrator", Environment.UserName));
+            Assert.True(WindowsUserHelper.isWindowsUserAdmin());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+    }
+
+    static string Listing(params string[] members)
+    {
+        return "Alias name     administrators\r\nComment        Administrators have complete and unrestricted access\r\n\r\nMembers\r\n\r\n"
+            + "-------------------------------------------------------------------------------\r\n"
+            + string.Join("\r\n", members) + "\r\nThe command completed successfully.\r\n";
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 
 namespace EvroRo.Utils
@@ -11,6 +12,7 @@ namespace EvroRo.Utils
             // The result stays true unless the login name is missing from the group listing.
             bool bIsAdmin = true;
             string login = System.Environment.UserName.ToLower();
+            string domainLogin = (System.Environment.UserDomainName + "\\" + System.Environment.UserName).ToLower();
 
             string filename = "net.exe";
             string arg = " localgroup administrators";
@@ -23,19 +25,21 @@ namespace EvroRo.Utils
             proc.StartInfo.RedirectStandardOutput = true;
             proc.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
             proc.Start();
+            // Standard output is read before waiting, so a listing larger than the pipe buffer
+            // cannot keep net.exe from exiting.
+            string strOutput = proc.StandardOutput.ReadToEnd();
             // This polls until net.exe exits and blocks the calling thread in the meantime.
             while (!proc.HasExited)
             {
                 Thread.Sleep(100);
             }
+            proc.Close();
 
-            // Standard output is read only after the process exits, so a listing that fills the
-            // pipe buffer could keep it from exiting.
-            string strOutput = proc.StandardOutput.ReadToEnd();
             strOutput = strOutput.ToLower();
-            // This is a substring test on the whole output, so a login that is part of another
-            // listed name also counts as admin.
-            if (!strOutput.Contains(login))
+            // Only the lines below the dashed rule are members, and the login (or domain\login)
+            // must equal one of them as a whole.
+            var members = strOutput.Substring(strOutput.IndexOf("---") + 1).Split('\n').Select(m => m.Trim());
+            if (!members.Contains(login) && !members.Contains(domainLogin))
             {
                 bIsAdmin = false;
             }
