@@ -177,7 +177,7 @@ namespace Galtalio.Desktop.Data
 
                     cmd.CommandText = sqlquery;
                     cmd.CommandType = CommandType.Text;
-                    cmd.Parameters.AddWithValue("@UserID", UserID);
+                    cmd.Parameters["@UserID"].Value = UserID;
                     cmd.Parameters.AddWithValue("@CurriculumID", CurriculumID);
                     cmd.Parameters.AddWithValue("@AssignorID", AssignorID);
                     // Each assignment row gets a fresh GUID string as its UID.
@@ -873,6 +873,7 @@ namespace Galtalio.Desktop.Data
                         try
                         { // manage transaction exceptions
 
+                            cmd.Transaction = transaction;
                             cmd.ExecuteNonQuery();
                             transaction.Commit();
                         }
