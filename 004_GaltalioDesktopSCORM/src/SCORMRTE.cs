@@ -378,6 +378,7 @@ namespace Galtalio.Desktop.SCORM
 					string status = (nodeResult != null) ? nodeResult.InnerText : null;
 
 					SCORMRTEDataMgr.SessionInteraction_Create(testresultid, session.GetUserID(), id, correctResponsePattern, studentResponseUserEntered, latencyAmountTaken, status);
+					((XmlElement)node).SetAttribute("testresultid", testresultid.ToString());
 				}
 
 				if(trans != null) { trans.Commit(); }

@@ -289,8 +289,6 @@ namespace Galtalio.Desktop.SCORM
 
                     if (RTE.LMSCommit(Session, param, finish))
                     {
-                        XmlUtility.SetAttributeValue(rtenode, "result", "true");
-
                         // The reply echoes the committed session data back only on success.
                         XmlNode sessionNode = rtenode.SelectSingleNode("scorm:session", mgr);
                         XmlNode snode = Session.Xml.DocumentElement;
@@ -300,6 +298,7 @@ namespace Galtalio.Desktop.SCORM
                         XmlUtility.SetAttributeValue(sessionNode, "curriculumid", snode.Attributes["curriculumid"].Value);
                         XmlUtility.SetAttributeValue(sessionNode, "activityid", snode.Attributes["activityid"].Value);
                         sessionNode.InnerXml = snode.InnerXml;
+                        XmlUtility.SetAttributeValue(rtenode, "result", "true");
                     }
                     else
                     {

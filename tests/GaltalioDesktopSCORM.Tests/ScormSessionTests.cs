@@ -54,6 +54,15 @@ public class ScormSessionTests
     }
 
     [Fact]
+    public void SessionWithoutCurriculumOrActivityIsCreatedAndResumed()
+    {
+        string first = Posted(Start().InitializeRTESession("", userId, null, null, moduleId, "")).DocumentElement.GetAttribute("sessionid");
+
+        Assert.Equal(first, Posted(Start().InitializeRTESession("", userId, null, null, moduleId, "")).DocumentElement.GetAttribute("sessionid"));
+        Assert.Equal(1L, Scalar("select count(*) from SCORMRTESession where CurriculumID is null and ActivityID is null"));
+    }
+
+    [Fact]
     public void CommitWithoutFinishKeepsTheSessionForResume()
     {
         SCORMRTE12Service service = Start();
@@ -109,6 +118,27 @@ public class ScormSessionTests
         Assert.Equal(1L, Scalar("select count(*) from SessionInteractions where SessionResultID = (select ResultID from SessionResults)"));
         Assert.Equal("90|0001:30:00", Scalar("select ElapsedTime || '|' || SCORMElapsedTime from SCORMLaunchHistory"));
         Assert.Equal("1|130|failed", Scalar("select IsComplete || '|' || TimeSpent || '|' || LessonStatus from SCORMRTESession where CompletedDate is not null"));
+    }
+
+    [Fact]
+    public void AnInteractionIsRecordedWithOneResultOnly()
+    {
+        // Two visits, each finished incomplete with a new score; the first one answers q1.
+        for (int visit = 0; visit < 2; visit++)
+        {
+            SCORMRTE12Service service = Start();
+            XmlDocument session = Posted(service.InitializeRTESession("", userId, 3, 4, moduleId, ""));
+            service.LMSInitialize("", "");
+            Set(session, "core/c:lessonStatus", "incomplete");
+            Set(session, "core/c:score/c:raw", "60");
+            ((XmlElement)session.SelectSingleNode("//c:raw", Ns(session))).SetAttribute("state", "modified");
+            if (visit == 0)
+                session.SelectSingleNode("//c:interactions", Ns(session)).InnerXml = "<interaction xmlns='" + Cmi + "'><id>q1</id></interaction>";
+            service.LMSCommit("", "", session.OuterXml, true);
+        }
+
+        Assert.Equal(2L, Scalar("select count(*) from SessionResults"));
+        Assert.Equal("q1", Scalar("select group_concat(Interaction) from SessionInteractions"));
     }
 
     [Fact]

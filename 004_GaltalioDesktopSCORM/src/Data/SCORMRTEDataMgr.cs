@@ -118,8 +118,8 @@ namespace Galtalio.Desktop.SCORM.Data
           Int32 idOrdfullname = reader.GetOrdinal("fullname");
 
           Int32 sessionId = reader.GetInt32(idOrdSession);
-          Int32 curriculumId = reader.GetInt32(idOrdCurriculumID);
-          Int32 activityId = reader.GetInt32(idOrdActivityID);
+          Int32? curriculumId = reader.IsDBNull(idOrdCurriculumID) ? (Int32?)null : reader.GetInt32(idOrdCurriculumID);
+          Int32? activityId = reader.IsDBNull(idOrdActivityID) ? (Int32?)null : reader.GetInt32(idOrdActivityID);
 
           xmlDoc = new XmlDocument();
           // With no resolver, loading the stored XML does not fetch external DTDs or entities.
@@ -261,10 +261,18 @@ namespace Galtalio.Desktop.SCORM.Data
           {
             cmd.Parameters.AddWithValue("@CurriculumID", curriculumid.Value);
           }
+          else
+          {
+            cmd.Parameters.AddWithValue("@CurriculumID", DBNull.Value);
+          }
 
           if (activityid.HasValue)
           {
             cmd.Parameters.AddWithValue("@ActivityID", activityid.Value);
+          }
+          else
+          {
+            cmd.Parameters.AddWithValue("@ActivityID", DBNull.Value);
           }
 
           cmd.Parameters.AddWithValue("@ModuleID", moduleid);
@@ -622,6 +630,7 @@ namespace Galtalio.Desktop.SCORM.Data
 
       int testResultId = 0;
       String sql = "";
+      sqliteTran = null;
 
       try
       {

@@ -261,6 +261,7 @@ namespace Galtalio.Desktop.SCORM.Data
 		public static void Module_GetXml(XmlDocument xml, int moduleId)
 		{
 			SqlXmlCommand cmd = null;
+			XmlReader reader = null;
 			try
 			{
 				// The SQLXML command talks through OLE DB, so the provider is appended to the
@@ -273,9 +274,8 @@ namespace Galtalio.Desktop.SCORM.Data
 				// RootTag wraps the returned fragments in a single root element, which is why
 				// callers select from /root.
 				cmd.RootTag = "root";
-				XmlReader reader = cmd.ExecuteXmlReader();
+				reader = cmd.ExecuteXmlReader();
 				xml.Load(reader);
-				reader.Close();
 			}
 			catch (Exception exc)
 			{
@@ -283,6 +283,7 @@ namespace Galtalio.Desktop.SCORM.Data
 			}
 			finally
 			{
+				if (reader != null) { reader.Close(); }
 				cmd = null;
 			}
 		}
