@@ -759,6 +759,7 @@ namespace Galtalio.Desktop.SCORM.Data
         cmd.Parameters.AddWithValue("@InteractionState", state);
 
         cmd.ExecuteNonQuery();
+        testResultId = Convert.ToInt32(conn.LastInsertRowId);
 
       }
       catch (Exception ex)
