@@ -42,9 +42,10 @@ namespace EvroRo
             this.buttonOverview.Tag = currentModule;
             this.buttonPresenter.Tag = currentModule;
 
-            // This hides the certificate button first, so a row given a new module shows it only
-            // when that module is passed or completed.
+            // This hides the certificate button and clears the check first, so a row given a new
+            // module shows them only when that module is passed or completed.
             this.buttonCert.Visibility = Visibility.Hidden;
+            this.imageModule.Style = null;
             
             this.labelTitle.Content = currentModule.ModuleName;
 

@@ -80,12 +80,30 @@ namespace EvroRo
         }
 
         /// <summary>
-        /// Closing the window ends ShowDialog in Show.
+        /// Closing the window ends ShowDialog in Show; a failed unpack is logged and shown first.
         /// </summary>
         void bgwork_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             timer.Stop();
+            if (e.Error != null)
+            {
+                string callingMethod = this.Name + ".bgwork_DoWork";
+                CDELogging.CDELOG_WriteLogEntry(callingMethod, e.Error);
+                ErrorDetails.Show(callingMethod + "\n" + e.Error);
+            }
             this.Close();
+        }
+
+        /// <summary>
+        /// A window closed early stops its timer, so no unpack starts later, and releases the
+        /// downloader's process handle.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            timer.Stop();
+            if (downloaderexe != null)
+                downloaderexe.Dispose();
+            base.OnClosed(e);
         }
 
         void bgwork_DoWork(object sender, DoWorkEventArgs e)

@@ -56,7 +56,8 @@ namespace EvroRo
     void destroyTrainingRecView()
     {
       tabItemViewRecords.Content = null;
-      trainingRecView.Dispose();
+      if (trainingRecView != null)
+        trainingRecView.Dispose();
     }
     #endregion training record viewer
     #region Print Certs
@@ -80,7 +81,8 @@ namespace EvroRo
     void destroyPrintCerts()
     {
       tabItemCerts.Content = null;
-      printCerts.Dispose();
+      if (printCerts != null)
+        printCerts.Dispose();
     }
     #endregion Print Certs
     #region training summary report
@@ -104,7 +106,8 @@ namespace EvroRo
     void destroyTrainingRpt()
     {
       tabItemUserReport.Content = null;
-      trainingRpt.Dispose();
+      if (trainingRpt != null)
+        trainingRpt.Dispose();
     }
     #endregion training summary report
   }

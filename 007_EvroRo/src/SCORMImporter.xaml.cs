@@ -65,9 +65,11 @@ namespace EvroRo
 
             try
             {
-                // The preview is cleared before the dialog opens, so cancelling still leaves the
-                // list empty.
+                // The preview and the loaded course are cleared before the dialog opens, so
+                // cancelling or a zip that does not load leaves nothing to import.
                 listboxLessonPlan.Items.Clear();
+                ScormCourse = null;
+                buttonImportCourse.IsEnabled = false;
 
                 OpenFileDialog fDlg = new OpenFileDialog();
                 fDlg.DefaultExt = ".zip";
@@ -108,9 +110,9 @@ namespace EvroRo
 
 
 
-                            // The manifest is decoded as ASCII, so any byte above 127 becomes '?'
-                            // in titles and values.
-                            string imsmanifesttext = System.Text.Encoding.ASCII.GetString(mdata);
+                            // The manifest is decoded as UTF-8 unless a byte-order mark names
+                            // another encoding; the mark itself is dropped.
+                            string imsmanifesttext = new StreamReader(s1).ReadToEnd();
                             XElement imsmanifest = XElement.Parse(imsmanifesttext);
                             // Uses the "{namespace}" form so the string concatenations below build
                             // namespaced XNames for the manifest's default namespace.
@@ -152,7 +154,8 @@ namespace EvroRo
 
         /// <summary>
         /// Builds one manifest item into the plan tree and the preview list. An item with no
-        /// identifierref becomes an activity and its child items are walked with hasActivity true.
+        /// identifierref becomes an activity, or adds to the activity it sits in, and its child items
+        /// are walked with hasActivity true.
         /// An item with identifierref becomes a module.
         /// </summary>
         private void processLessonPlanItem(XElement item, TrainingPlanItem parent, XElement imsmanifest, bool hasActivity)
@@ -162,16 +165,20 @@ namespace EvroRo
 
             if (item.Attribute("identifierref") == null)
             {
-                //Activity row
-                TrainingPlanItem activity = new TrainingPlanItem()
+                //Activity row; a group inside an activity adds its modules to that activity, as
+                //the plan has no deeper level
+                TrainingPlanItem activity = hasActivity ? parent : new TrainingPlanItem()
                 {
                     ItemType = TrainingPlanItem.PlanItemType.Activity,
                     Name = item.Element(ns + "title").Value,
                     SubItems = new List<TrainingPlanItem>()
                 };
 
-                parent.SubItems.Add(activity);
-                addActivityRow(activity);
+                if (!hasActivity)
+                {
+                    parent.SubItems.Add(activity);
+                    addActivityRow(activity);
+                }
 
                 foreach (XElement i in item.Elements(ns + "item")) //activities, currently is top level bookmark for each module
                 {
@@ -529,6 +536,7 @@ namespace EvroRo
                 {
                     this.Dispatcher.Invoke(new MethodInvoker(delegate
                     {
+                        timerDLwait.Stop();
                         screen.Visibility = System.Windows.Visibility.Hidden;
                         Panel.SetZIndex(screen, 0);
 
@@ -636,8 +644,8 @@ namespace EvroRo
                                 int actIndex = 1;
                                 foreach (TrainingPlanItem m in activity.SubItems)
                                 {
-                                    m.URL = packageguid + "/" + m.URL; /* set module to the correct guid packge */
-                                    int module_id = DataMgrSqliteCTV.Instance.DDM_SetModule(m.Name, m.Description, m.URL, m.Duration, 1, Login.UserIdLoggedIn, productID, Guid.NewGuid().ToString().ToUpper());
+                                    string moduleURL = packageguid + "/" + m.URL; /* set module to the correct guid packge */
+                                    int module_id = DataMgrSqliteCTV.Instance.DDM_SetModule(m.Name, m.Description, moduleURL, m.Duration, 1, Login.UserIdLoggedIn, productID, Guid.NewGuid().ToString().ToUpper());
 
                                     if (module_id >= 0)
                                     {

@@ -33,14 +33,20 @@ namespace EvroRo.Utils
                     _waitproc.StartInfo.WorkingDirectory = path;
                     _waitproc.StartInfo.UseShellExecute = false;
                 }
+                else if (!_waitproc.HasExited)
+                {
+                    // the running process is shared, not started a second time
+                    return;
+                }
 
-                // Start runs on every construction, including later ones, and any failure is
-                // silently ignored.
+                // Start runs on every construction that finds no running process, and any failure
+                // is silently ignored; a process that failed to start is dropped.
                 _waitproc.Start();
             }
             catch
             {
                 //eat it
+                _waitproc = null;
             }
         }
 
@@ -71,17 +77,20 @@ namespace EvroRo.Utils
             }
             else
             {
-                // Start is called again only while the process has not exited.
-                if (!_waitproc.HasExited)
+                // Start is called again only once the process has exited.
+                if (_waitproc.HasExited)
                     _waitproc.Start();
             }
         }
 
         /// <summary>
-        /// Throws when no process has been created yet, because _waitproc is then null.
+        /// Does nothing when no process has been started, as when waiting.exe failed to start.
         /// </summary>
         public static void Stop()
         {
+            if (_waitproc == null)
+                return;
+
             if (!_waitproc.HasExited)
                 _waitproc.CloseMainWindow();
 
