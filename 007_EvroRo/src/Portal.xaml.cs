@@ -309,7 +309,9 @@ namespace EvroRo
         void webViewer_ViewingComplete()
         {
             WebViewerVisible = false;
-            lessonPlan.FillPlan(activeUser, false);
+            // A wizard ends with no user logged in.
+            if (activeUser != null)
+                lessonPlan.FillPlan(activeUser, false);
         }
 
         /// <summary>

@@ -64,7 +64,9 @@ namespace EvroRo
 			{
 				webBrowser.Navigate(new Uri(WebFactory.Instance.URL + "/Finish.html"));
 				webBrowser.Visibility = Visibility.Collapsed;
-				destroyWebBrowser();
+				// Kept unless disposing, so the finish page loads and raises ViewingComplete.
+				if (dispose)
+					destroyWebBrowser();
 			}
 		}
 
