@@ -33,13 +33,13 @@ namespace EvroRo
             switch (icon)
             {
                 case MessageIcon.Check:
-                    iconUri = new Uri(@"pack://application:,,/Resources/check.png", UriKind.Absolute);
+                    iconUri = new Uri(@"pack://application:,,,/Resources/check.png", UriKind.Absolute);
                     break;
                 case MessageIcon.Warning:
-                    iconUri = new Uri(@"pack://application:,,/Resources/warning2.png", UriKind.Absolute);
+                    iconUri = new Uri(@"pack://application:,,,/Resources/warning2.png", UriKind.Absolute);
                     break;
                 case MessageIcon.Error:
-                    iconUri = new Uri(@"pack://application:,,/Resources/error.png", UriKind.Absolute);
+                    iconUri = new Uri(@"pack://application:,,,/Resources/error.png", UriKind.Absolute);
                     break;
             }
             // The icon is fixed at 48 by 48 so it keeps the same size whatever the pixel size of

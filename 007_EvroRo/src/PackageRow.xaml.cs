@@ -28,10 +28,10 @@ namespace EvroRo
             Failed
         }
 
-        private BitmapImage bmpInfo = new BitmapImage(new Uri("pack://application:,,/Resources/information16.png"));
-        private BitmapImage bmpDown = new BitmapImage(new Uri("pack://application:,,/Resources/download16.png"));
-        private BitmapImage bmpWarn = new BitmapImage(new Uri("pack://application:,,/Resources/warning16.png"));
-        private BitmapImage bmpDone = new BitmapImage(new Uri("pack://application:,,/Resources/check16.png"));
+        private BitmapImage bmpInfo = new BitmapImage(new Uri("pack://application:,,,/Resources/information16.png"));
+        private BitmapImage bmpDown = new BitmapImage(new Uri("pack://application:,,,/Resources/download16.png"));
+        private BitmapImage bmpWarn = new BitmapImage(new Uri("pack://application:,,,/Resources/warning16.png"));
+        private BitmapImage bmpDone = new BitmapImage(new Uri("pack://application:,,,/Resources/check16.png"));
 
         public PackageRow(Guid packageUid, EPackageType packageType, string jobName, EJobState jobState, long progress)
         {
