@@ -91,6 +91,7 @@ namespace EvroRo.Update.Client
                 switch (drComponent.ComponentType.ToUpper())
                 {
                     case "APPLICATION":
+                    case "CONTENT":
                         foreach (UpdateClientDataSet.ComponentResourceRow drResource in drResources)
                         {
                             progress++;
@@ -690,8 +691,8 @@ namespace EvroRo.Update.Client
                     {
                         UpdateClientDataSet.UpdateJobRow drUpdateJob = (UpdateClientDataSet.UpdateJobRow)drR;
 
-                        string downloadFolder = string.Format(@"{0}\{1}", DownloadRoot, drUpdateJob.JobDownloadUID);
-                        if (Directory.Exists(downloadFolder))
+                        string downloadFolder = string.Format(@"{0}\{1}", DownloadRoot, drUpdateJob["JobDownloadUID"]);
+                        if (!drUpdateJob.IsNull("JobDownloadUID") && Directory.Exists(downloadFolder))
                         {
                             Directory.Delete(downloadFolder, true);
                         }

@@ -155,6 +155,87 @@ public class UpdateServiceTests : IDisposable
     }
 
     [Fact]
+    public void AJobSavedWithoutADownloadIdReadsBackWithoutOneAndIsCleanedUp()
+    {
+        service.QueueUpdate(Manifest(Update(AppUid, "APPLICATION", "1.2.0.0", 1, "GENERIC:a.txt")));
+        UpdateServiceState state = new UpdateService().CurrentState;
+        DataMgr.Instance.SaveUpdateJob(new UpdateJob(state.JobID, state.JobUID, null, "FAILED", state.CreatedDate));
+        Directory.CreateDirectory(service.DownloadRoot);
+
+        Assert.Null(DataMgr.Instance.GetUpdateJob(state.JobID).JobDownloadUID);
+        service.Cleanup();
+        Assert.True(Directory.Exists(service.DownloadRoot));
+        using (var ds = new UpdateClientDataSet())
+        {
+            DataMgr.Instance.UpdateClientDataSet_GetCompleteUpdateJob(ds, null);
+            Assert.Empty(ds.JobComponent);
+        }
+    }
+
+    [Fact]
+    public void NewRowsSavedTogetherReadBackWithTheirParents()
+    {
+        using (var ds = new UpdateClientDataSet())
+        {
+            var job = (UpdateClientDataSet.UpdateJobRow)ds.UpdateJob.NewRow();
+            job.JobUID = Guid.NewGuid().ToString();
+            job.JobState = "DOWNLOADQUEUED";
+            job.CreatedDate = DateTime.Now;
+            ds.UpdateJob.Rows.Add(job);
+            var component = (UpdateClientDataSet.JobComponentRow)ds.JobComponent.NewRow();
+            component.JobID = job.JobID;
+            component.ComponentUID = AppUid.ToString();
+            component.ComponentType = component.ComponentState = "APPLICATION";
+            ds.JobComponent.Rows.Add(component);
+            var resource = (UpdateClientDataSet.ComponentResourceRow)ds.ComponentResource.NewRow();
+            resource.ComponentID = component.ComponentID;
+            resource.ResourceUID = Guid.NewGuid().ToString();
+            resource.ResourceType = resource.ResourceState = "GENERIC";
+            ds.ComponentResource.Rows.Add(resource);
+            ds.ResourceBackup.AddResourceBackupRow(Guid.NewGuid().ToString(), resource, "a.txt", "app", "Backups");
+            DataMgr.Instance.UpdateClientDataSet_Update(ds);
+        }
+
+        using (var ds = new UpdateClientDataSet())
+        {
+            DataMgr.Instance.UpdateClientDataSet_GetCompleteUpdateJob(ds, null);
+            Assert.Equal("a.txt", ds.UpdateJob.Single().GetJobComponentRows().Single().GetComponentResourceRows().Single()
+                .GetResourceBackupRows().Single().Filename);
+        }
+    }
+
+    [Fact]
+    public void ASaveThatFailsIsWrittenByTheNextSave()
+    {
+        service.QueueUpdate(Manifest(Update(AppUid, "APPLICATION", "1.2.0.0", 1, "GENERIC:a.txt")));
+        DataMgr.Instance.SqlConnectionString += ";Default Timeout=1";
+        using (var ds = new UpdateClientDataSet())
+        {
+            DataMgr.Instance.UpdateClientDataSet_GetCompleteUpdateJob(ds, null);
+            ds.UpdateJob.Single().JobState = "INSTALLING";
+            ds.ResourceBackup.AddResourceBackupRow(Guid.NewGuid().ToString(), ds.ComponentResource.Single(), "a.txt", "app", "Backups");
+            // A reader of the same database holds it while the save commits.
+            using (var reader = new SQLiteConnection(DataMgr.Instance.SqlConnectionString))
+            {
+                reader.Open();
+                using (reader.BeginTransaction(true))
+                {
+                    new SQLiteCommand("SELECT COUNT(*) FROM UpdateJob", reader).ExecuteScalar();
+                    Assert.Throws<DataMgrException>(() => DataMgr.Instance.UpdateClientDataSet_Update(ds));
+                }
+            }
+            DataMgr.Instance.UpdateClientDataSet_Update(ds);
+        }
+
+        using (var ds = new UpdateClientDataSet())
+        {
+            DataMgr.Instance.UpdateClientDataSet_GetCompleteUpdateJob(ds, null);
+            Assert.Equal("INSTALLING", ds.UpdateJob.Single().JobState);
+            Assert.Single(ds.ResourceBackup);
+        }
+    }
+
+    [Fact]
     public void InstallCopiesFilesWithBackupsAndRunsResourceWorkers()
     {
         File.WriteAllText(Path.Combine(root, "app", "app.txt"), "old");
@@ -199,6 +280,17 @@ public class UpdateServiceTests : IDisposable
             Assert.Equal("FAILED", ds.UpdateJob.Single().JobState);
             Assert.Equal("FAILED", ds.JobComponent.Single().ComponentState);
         }
+    }
+
+    [Fact]
+    public void FailingContentInstallRestoresTheOverwrittenFiles()
+    {
+        File.WriteAllText(Path.Combine(root, "course.txt"), "old");
+        string folder = QueueDownloaded(Manifest(Update(CourseUid, "CONTENT", "2.0", 1, "GENERIC:course.txt", "GENERIC:missing.txt")));
+        File.WriteAllText(Path.Combine(folder, CourseUid.ToString(), "course.txt"), "new");
+
+        Assert.Equal(InstallationCallbackStatus.Error, Install().Last(e => e.Status != InstallationCallbackStatus.Progress).Status);
+        Assert.Equal("old", File.ReadAllText(Path.Combine(root, "course.txt")));
     }
 
     [Fact]

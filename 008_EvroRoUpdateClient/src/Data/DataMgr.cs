@@ -116,8 +116,8 @@ namespace EvroRo.Update.Client.Data
                 cmd.CommandType = CommandType.Text;
                 cmd.CommandText = "Update UpdateJob Set JobDownloadUID=@JobDownloadUID,JobState=@JobState Where JobID=@JobID";
                 // The Guid is stored in its string form, matching the way the read methods parse
-                // this column.
-                cmd.Parameters.AddWithValue("@JobDownloadUID", job.JobDownloadUID.ToString());
+                // this column; a null Guid is stored as NULL.
+                cmd.Parameters.AddWithValue("@JobDownloadUID", job.JobDownloadUID.HasValue ? (object)job.JobDownloadUID.Value.ToString() : DBNull.Value);
                 cmd.Parameters.AddWithValue("@JobState", job.JobState);
                 cmd.Parameters.AddWithValue("@JobID", job.JobID);
                 CommandExecuteNonQuery(cmd);
@@ -426,6 +426,7 @@ namespace EvroRo.Update.Client.Data
                     insertCommand.CommandText = @"INSERT INTO ResourceBackup(BackupUID,ResourceID,Filename,InstallFolder,BackupFolder)
                                   VALUES(@BackupUID,@ResourceID,@Filename,@InstallFolder,@BackupFolder);SELECT last_insert_rowid() AS BackupID;";
                     insertCommand.Parameters.Add("@BackupID", DbType.Int64, 8, "BackupID");
+                    insertCommand.UpdatedRowSource = UpdateRowSource.FirstReturnedRecord;
                     insertCommand.Parameters.Add("@BackupUID", DbType.String, 40, "BackupUID");
                     insertCommand.Parameters.Add("@ResourceID", DbType.Int64, 8, "ResourceID");
                     insertCommand.Parameters.Add("@Filename", DbType.String, 256, "Filename");
@@ -458,6 +459,7 @@ namespace EvroRo.Update.Client.Data
                                 dataAdapter.InsertCommand = insertCommand;
                                 dataAdapter.UpdateCommand = updateCommand;
                                 dataAdapter.DeleteCommand = deleteCommand;
+                                dataAdapter.AcceptChangesDuringUpdate = false;
                                 dataAdapter.Update(dt);
                             }
                         }
@@ -495,6 +497,7 @@ namespace EvroRo.Update.Client.Data
                     insertCommand.CommandText = @"INSERT INTO ComponentResource(ResourceUID,ComponentID,ResourceType,BaseUrl,Filename,LocalFilename,Filesize,SeqNum,ResourceState)
                                   VALUES(@ResourceUID,@ComponentID,@ResourceType,@BaseUrl,@Filename,@LocalFilename,@Filesize,@SeqNum,@ResourceState);SELECT last_insert_rowid() AS ResourceID;";
                     insertCommand.Parameters.Add("@ResourceID", DbType.Int64, 8, "ResourceID");
+                    insertCommand.UpdatedRowSource = UpdateRowSource.FirstReturnedRecord;
                     insertCommand.Parameters.Add("@ResourceUID", DbType.String, 40, "ResourceUID");
                     insertCommand.Parameters.Add("@ComponentID", DbType.Int64, 8, "ComponentID");
                     insertCommand.Parameters.Add("@ResourceType", DbType.String, 16, "ResourceType");
@@ -535,6 +538,7 @@ namespace EvroRo.Update.Client.Data
                                 dataAdapter.InsertCommand = insertCommand;
                                 dataAdapter.UpdateCommand = updateCommand;
                                 dataAdapter.DeleteCommand = deleteCommand;
+                                dataAdapter.AcceptChangesDuringUpdate = false;
                                 dataAdapter.Update(dt);
                             }
                         }
@@ -572,6 +576,7 @@ namespace EvroRo.Update.Client.Data
                     insertCommand.CommandText = @"INSERT INTO JobComponent(JobID,ComponentUID,ComponentType,Name,SeqNum,VersionA,VersionB,Path,ComponentState)
                                   VALUES(@JobID,@ComponentUID,@ComponentType,@Name,@SeqNum,@VersionA,@VersionB,@Path,@ComponentState);SELECT last_insert_rowid() AS ComponentID;";
                     insertCommand.Parameters.Add("@ComponentID", DbType.Int64, 8, "ComponentID");
+                    insertCommand.UpdatedRowSource = UpdateRowSource.FirstReturnedRecord;
                     insertCommand.Parameters.Add("@ComponentUID", DbType.String, 40, "ComponentUID");
                     insertCommand.Parameters.Add("@JobID", DbType.Int64, 8, "JobID");
                     insertCommand.Parameters.Add("@ComponentType", DbType.String, 16, "ComponentType");
@@ -612,6 +617,7 @@ namespace EvroRo.Update.Client.Data
                                 dataAdapter.InsertCommand = insertCommand;
                                 dataAdapter.UpdateCommand = updateCommand;
                                 dataAdapter.DeleteCommand = deleteCommand;
+                                dataAdapter.AcceptChangesDuringUpdate = false;
                                 dataAdapter.Update(dt);
                             }
                         }
@@ -655,6 +661,7 @@ namespace EvroRo.Update.Client.Data
                     insertCommand.CommandText = @"INSERT INTO UpdateJob(JobUID,JobDownloadUID,JobState,CreatedDate)
                                   VALUES(@JobUID,@JobDownloadUID,@JobState,@CreatedDate);SELECT last_insert_rowid() AS JobID;";
                     insertCommand.Parameters.Add("@JobID", DbType.Int64, 8, "JobID");
+                    insertCommand.UpdatedRowSource = UpdateRowSource.FirstReturnedRecord;
                     insertCommand.Parameters.Add("@JobUID", DbType.String, 40, "JobUID");
                     insertCommand.Parameters.Add("@JobDownloadUID", DbType.String, 40, "JobDownloadUID");
                     insertCommand.Parameters.Add("@JobState", DbType.String, 16, "JobState");
@@ -688,6 +695,7 @@ namespace EvroRo.Update.Client.Data
                                 dataAdapter.InsertCommand = insertCommand;
                                 dataAdapter.UpdateCommand = updateCommand;
                                 dataAdapter.DeleteCommand = deleteCommand;
+                                dataAdapter.AcceptChangesDuringUpdate = false;
                                 dataAdapter.Update(dt);
                             }
                         }
@@ -737,6 +745,9 @@ namespace EvroRo.Update.Client.Data
                         UpdateClientDataSet_ResourceBackupDataTable_Update(cnn, ds.ResourceBackup);
 
                         transaction.Commit();
+                        // Rows are accepted only once all four tables are stored, so a save that
+                        // is rolled back leaves them to be written again by the next one.
+                        ds.AcceptChanges();
                     }
                     catch (Exception e)
                     {
@@ -745,6 +756,19 @@ namespace EvroRo.Update.Client.Data
                         // as the inner exception.
                         if (transaction != null)
                             transaction.Rollback();
+
+                        // Rows are not accepted yet, so the next save writes them again. A row
+                        // inserted here takes back its temporary key, which its child rows follow,
+                        // and is inserted again.
+                        foreach (DataTable dt in ds.Tables)
+                        {
+                            foreach (DataRow row in dt.Select(dt.PrimaryKey[0].ColumnName + " < 0", null, DataViewRowState.ModifiedOriginal))
+                            {
+                                row[dt.PrimaryKey[0]] = row[dt.PrimaryKey[0], DataRowVersion.Original];
+                                row.AcceptChanges();
+                                row.SetAdded();
+                            }
+                        }
 
                         throw new DataMgrException("UpdateClientDataSet_Update(...) Failed - Transaction rolled back.", e);
                     }
