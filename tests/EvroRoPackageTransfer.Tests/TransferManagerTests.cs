@@ -208,6 +208,30 @@ public class TransferManagerTests : IDisposable
     }
 
     [Fact]
+    public void CommitThatFailsKeepsTheChangesForTheNextCommit()
+    {
+        using (ITransferManager mgr = new TransferManager())
+        {
+            mgr.Initialize(connectionString + ";Default Timeout=1");
+            queue(mgr, "app.zip", null);
+            // A reader of the same database (the other program) holds it while the commit runs.
+            using (SQLiteConnection reader = new SQLiteConnection(connectionString))
+            {
+                reader.Open();
+                using (reader.BeginTransaction(true))
+                {
+                    new SQLiteCommand("SELECT COUNT(*) FROM Package", reader).ExecuteScalar();
+                    Assert.ThrowsAny<Exception>(() => mgr.Commit());
+                }
+            }
+            mgr.Commit();
+        }
+
+        using (ITransferManager mgr = newManager())
+            Assert.Single(mgr.GetJobs(true));
+    }
+
+    [Fact]
     public void CancelJobStopsTheTransfer()
     {
         using (ITransferManager mgr = newManager())

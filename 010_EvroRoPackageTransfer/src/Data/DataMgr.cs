@@ -180,9 +180,9 @@ updateCmd.Parameters.Add("@PackageDestination", System.Data.DbType.String, 256, 
 
                 using (SQLiteDataAdapter da = new SQLiteDataAdapter())
                 {
-					// Accepted rows lose their pending state, so a later commit does not write
-					// them again; deleted rows are removed from the table.
-					da.AcceptChangesDuringUpdate = true;
+					// Rows keep their pending state until the caller's transaction commits, so a
+					// rolled-back commit leaves them to be written again by the next one.
+					da.AcceptChangesDuringUpdate = false;
                     da.InsertCommand = insertCmd;
                     da.UpdateCommand = updateCmd;
                     da.DeleteCommand = deleteCmd;
@@ -230,12 +230,20 @@ updateCmd.Parameters.Add("@PackageDestination", System.Data.DbType.String, 256, 
                     {
                         PackageDataTable_Update(cnn, ds.Package);
                         t.Commit();
+                        // Accepted rows lose their pending state, so a later commit does not write
+                        // them again; deleted rows are removed from the table.
+                        ds.Package.AcceptChanges();
                     }
                     catch (Exception e)
                     {
-                        // Rolled-back rows may already have been accepted in memory by the
-                        // adapter, so the DataSet can differ from the database after this throws.
+                        // The rows are not accepted yet, so the next commit writes them again; a row
+                        // inserted here takes back its temporary key and is inserted again.
                         t.Rollback();
+                        foreach (DataRow row in ds.Package.Select("PackageID < 0", null, DataViewRowState.ModifiedOriginal))
+                        {
+                            row.RejectChanges();
+                            row.SetAdded();
+                        }
                         throw new DataMgrException("PackageTransferManagerDataSet_Update(...) Failed - Transaction Rolled Back.", e);
                     }
                 }
