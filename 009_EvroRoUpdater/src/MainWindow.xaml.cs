@@ -92,6 +92,7 @@ namespace EvroRo.Updater
                 foreach (Process p in procs)
                 {
                     p.CloseMainWindow();
+                    p.Dispose();
                 }
                 return true;
             }
@@ -106,6 +107,7 @@ namespace EvroRo.Updater
             {
                 InstallPath = (string)ctvKey.GetValue("install_path");
                 AppDataPath = (string)ctvKey.GetValue("appdata_path");
+                ctvKey.Close();
                 connectionString = "Data Source=" + Path.Combine(InstallPath, "PackageTransferManager.s3db");
                 fillUpdatesList();
             }
@@ -276,7 +278,9 @@ namespace EvroRo.Updater
 
                             Process p = Process.Start(psi);
                             p.WaitForExit();
-                            if (p.ExitCode != 0)
+                            int exitCode = p.ExitCode;
+                            p.Dispose();
+                            if (exitCode != 0)
                             {
                                 MessageBox.Show("Update failed!");
                                 break; // Jump unconditionally out of the loop.
