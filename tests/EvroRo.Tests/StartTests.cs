@@ -34,7 +34,7 @@ public class StartTests
     public void UpdaterStandsWhereTheViewerStartsIt()
     {
         // CheckForUpdates starts Updates\CTVUpdateInstaller.exe beside EvroRo.exe.
-        string viewerBin = Path.Combine(Bin, "..", "..", "..", "..", "007_EvroRo", "bin", "Debug");
+        string viewerBin = Path.Combine(Bin, "..", "..", "..", "..", "EvroRo", "bin", "Debug");
         Assert.True(File.Exists(Path.Combine(viewerBin, "EvroRo.exe")));
         Assert.True(File.Exists(Path.Combine(viewerBin, "Updates", "CTVUpdateInstaller.exe")));
         Assert.True(File.Exists(Path.Combine(viewerBin, "Updates", "EvroRoPackageTransfer.dll")));
