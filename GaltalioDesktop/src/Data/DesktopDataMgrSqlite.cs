@@ -887,7 +887,7 @@ namespace Galtalio.Desktop.Data
         /// </summary>
         private object CommandExecuteScaler(SQLiteCommand cmd)
         {
-            object obj = null;
+            object result = null;
 
             // Check for null args
             if (cmd == null)
@@ -903,7 +903,7 @@ namespace Galtalio.Desktop.Data
                     // The insert and the last_insert_rowid() select have to share this one
                     // connection and batch. The row id is tracked per connection, so reading it on
                     // a different connection would not return this insert's key.
-                    obj = cmd.ExecuteScalar();
+                    result = cmd.ExecuteScalar();
                     cmd.Connection = null;
                 }
                 catch (Exception e)
@@ -911,7 +911,7 @@ namespace Galtalio.Desktop.Data
                     throw new DataMgrException(cn.ConnectionString, e);
                 }
             }
-            return obj;
+            return result;
         }
 
         #endregion
