@@ -560,11 +560,11 @@ namespace EvroRo.Update.Client
                         ic.LicenseInfo.SerialNumber = el1.Value;
                     }
 
-                    XElement el2 = elIC.Element("SeqNum");
-                    ic.SeqNum = (el2 != null) ? Convert.ToInt32(el2.Value) : 9999;
+                    XElement elSeqNum = elIC.Element("SeqNum");
+                    ic.SeqNum = (elSeqNum != null) ? Convert.ToInt32(elSeqNum.Value) : 9999;
 
-                    XElement el3 = elIC.Element("Path");
-                    ic.Path = (el3 != null) ? el3.Value : null;
+                    XElement elPath = elIC.Element("Path");
+                    ic.Path = (elPath != null) ? elPath.Value : null;
 
                     // add it to the component list
                     im.Components.Add(ic);
