@@ -121,7 +121,7 @@ namespace EvroRo.Updater
         {
             if (mgr != null)
             {
-                ((IDisposable)mgr).Dispose();
+                mgr.Dispose();
                 mgr = null;
             }
             if (mtxCTV != null)
