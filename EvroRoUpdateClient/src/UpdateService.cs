@@ -84,8 +84,8 @@ namespace EvroRo.Update.Client
 
             UpdateClientDataSet.ComponentResourceRow[] drResources = drComponent.GetComponentResourceRows();
                 
-            string state = drComponent.ComponentState.ToUpper();
-            if (state == "INSTALLING")
+            string componentState = drComponent.ComponentState.ToUpper();
+            if (componentState == "INSTALLING")
             {
                 continueInstall = false;
                 switch (drComponent.ComponentType.ToUpper())
