@@ -8,13 +8,13 @@ namespace EvroRo.PackageTransfer
         /// Any exception from GetJob, such as an unknown id, is turned into null, so callers must
         /// check for null.
         /// </summary>
-        public static Job GetJobOrNull(this Manager o, System.Guid jobId)
+        public static Job GetJobOrNull(this Manager manager, System.Guid jobId)
         {
             Job result = null;
 
             try
             {
-                result = o.GetJob(jobId);
+                result = manager.GetJob(jobId);
             }
             catch
             {

@@ -224,12 +224,12 @@ updateCmd.Parameters.Add("@PackageDestination", System.Data.DbType.String, 256, 
             using (SQLiteConnection cnn = new SQLiteConnection(this.SqlConnectionString))
             {
                 cnn.Open();
-                using (SQLiteTransaction t = cnn.BeginTransaction())
+                using (SQLiteTransaction transaction = cnn.BeginTransaction())
                 {
                     try
                     {
                         PackageDataTable_Update(cnn, ds.Package);
-                        t.Commit();
+                        transaction.Commit();
                         // Accepted rows lose their pending state, so a later commit does not write
                         // them again; deleted rows are removed from the table.
                         ds.Package.AcceptChanges();
@@ -238,7 +238,7 @@ updateCmd.Parameters.Add("@PackageDestination", System.Data.DbType.String, 256, 
                     {
                         // The rows are not accepted yet, so the next commit writes them again; a row
                         // inserted here takes back its temporary key and is inserted again.
-                        t.Rollback();
+                        transaction.Rollback();
                         foreach (DataRow row in ds.Package.Select("PackageID < 0", null, DataViewRowState.ModifiedOriginal))
                         {
                             row.RejectChanges();
