@@ -87,21 +87,21 @@ namespace Galtalio.Content.Common
 
         private void installCurricula()
         {
-            string n = "Curriculum";
+            string table = "Curriculum";
 
             string sqlInsert = "INSERT INTO Curriculum ( CurriculumUID, Name, Description, IsAssignable ) " +
                     "Values ( @CurriculumUID, @Name, @Description, @IsAssignable )";
 
             foreach (XmlNode node in this.curricula.DocumentElement.ChildNodes)
             {
-                string curriculumUID = node.SelectSingleNode(n + "UID").InnerText;
+                string curriculumUID = node.SelectSingleNode(table + "UID").InnerText;
 
                 // Existing curricula are not overwritten, but they are still assigned to users
                 // below.
-                if (_helper.TableUIDExists(n, n, curriculumUID) <= 0)
+                if (_helper.TableUIDExists(table, table, curriculumUID) <= 0)
                 {
                     Hashtable curriculumHash = new Hashtable();
-                    curriculumHash.Add(n + "UID", curriculumUID);
+                    curriculumHash.Add(table + "UID", curriculumUID);
                     curriculumHash.Add("Name", node.SelectSingleNode("Name").InnerText);
                     curriculumHash.Add("Description", node.SelectSingleNode("Description").InnerText);
                     // IsAssignable must parse as an integer, otherwise the whole install rolls
@@ -141,7 +141,7 @@ namespace Galtalio.Content.Common
 
         private void installActivities()
         {
-            string n = "Activity";
+            string table = "Activity";
 
             //1. Install the Activities
             string sqlInsert = "INSERT INTO Activity ( ActivityUID, Name, Description, Subject, Objectives, TeachingMethods, CourseMaterial, EvaluationMethod, EstimatedMinutesMin, EstimatedMinutesMax ) " +
@@ -149,13 +149,13 @@ namespace Galtalio.Content.Common
 
             foreach (XmlNode node in this.activities.DocumentElement.ChildNodes)
             {
-                string activityUID = node.SelectSingleNode(n + "UID").InnerText;
+                string activityUID = node.SelectSingleNode(table + "UID").InnerText;
 
                 //Skip over the activity if it already exists in the database table
-                if (_helper.TableUIDExists(n, n, activityUID) <= 0)
+                if (_helper.TableUIDExists(table, table, activityUID) <= 0)
                 {
                     Hashtable activityHash = new Hashtable();
-                    activityHash.Add(n + "UID", activityUID);
+                    activityHash.Add(table + "UID", activityUID);
                     activityHash.Add("Name", node.SelectSingleNode("Name").InnerText);
                     activityHash.Add("Description", node.SelectSingleNode("Description").InnerText);
                     activityHash.Add("Subject",node.SelectSingleNode("Subject").InnerText);
@@ -170,7 +170,7 @@ namespace Galtalio.Content.Common
                     _helper.TableInsert(sqlInsert, activityHash);
 
                     //Access installed activity ID
-                    int activityID = _helper.TableUIDExists(n, n, activityUID);
+                    int activityID = _helper.TableUIDExists(table, table, activityUID);
 
                     //Get relivant curricula activiites, for current activity processing
                     XmlNodeList currActivities = curricula.SelectNodes("/Curricula/Curriculum/Activity");
@@ -179,7 +179,7 @@ namespace Galtalio.Content.Common
                     foreach (XmlNode currActivity in currActivities)
                     {
                         //Find relivant curricula activities, for current activity, for supplemental curricula processing
-                        if (activityUID == currActivity.SelectSingleNode(n + "UID").InnerText)
+                        if (activityUID == currActivity.SelectSingleNode(table + "UID").InnerText)
                         {
                             //2. Install any relevant Curricula Activities (supplemental data)
                             string sqlCIVInsert = "INSERT INTO CurriculumActivities ( CurriculumActivityUID, CurriculumID, ActivityID, SortOrder, Status ) " +
@@ -203,7 +203,7 @@ namespace Galtalio.Content.Common
 
         private void installModules()
         {
-            string n = "Module";
+            string table = "Module";
 
             //Installing all the modules...
             string sqlInsert = "INSERT INTO Module ( ModuleUID, Name, Description, URL, Duration, ExpirationDays, ProductID, SupervisorID ) " +
@@ -226,11 +226,11 @@ namespace Galtalio.Content.Common
 
             foreach (XmlNode node in this.modules.DocumentElement.ChildNodes)
             {
-                string moduleUID = node.SelectSingleNode(n + "UID").InnerText;
-                if (_helper.TableUIDExists(n, n, moduleUID) <= 0)
+                string moduleUID = node.SelectSingleNode(table + "UID").InnerText;
+                if (_helper.TableUIDExists(table, table, moduleUID) <= 0)
                 {
                     Hashtable moduleHash = new Hashtable();
-                    moduleHash.Add(n + "UID", moduleUID);
+                    moduleHash.Add(table + "UID", moduleUID);
                     moduleHash.Add("Name", node.SelectSingleNode("Name").InnerText);
                     moduleHash.Add("Description", node.SelectSingleNode("Description").InnerText);
                     moduleHash.Add("URL", node.SelectSingleNode("URL").InnerText);
@@ -242,7 +242,7 @@ namespace Galtalio.Content.Common
 
                     _helper.TableInsert(sqlInsert, moduleHash);
 
-                    int moduleID = _helper.TableUIDExists(n, n, moduleUID);
+                    int moduleID = _helper.TableUIDExists(table, table, moduleUID);
 
                     // Only Property and Media children create rows; the other child elements are
                     // read above through SelectSingleNode.
@@ -294,7 +294,7 @@ namespace Galtalio.Content.Common
                     foreach (XmlNode currModule in currModules)
                     {
                         //Find relivant curricula modules, for current module, for supplemental activity processing
-                        if (moduleUID == currModule.SelectSingleNode(n + "UID").InnerText)
+                        if (moduleUID == currModule.SelectSingleNode(table + "UID").InnerText)
                         {
                             //2. Install any relevant activity modules (supplemental data)
                             string sqlAMSInsert = "INSERT INTO ActivityModules ( ActivityModuleUID, ActivityID, ModuleID,  SortOrder, Status ) " +
@@ -316,7 +316,7 @@ namespace Galtalio.Content.Common
                     // For an existing module only its product ownership is reassigned to this
                     // package; its other columns and children stay unchanged.
                     string sqlModuleUpdate = "Update Module set ProductID = @ProductID where ModuleID = @ModuleID;";
-                    int moduleUpdateID = _helper.TableUIDExists(n, n, moduleUID);
+                    int moduleUpdateID = _helper.TableUIDExists(table, table, moduleUID);
 
                     Hashtable updateModuleHash = new Hashtable();
                     updateModuleHash.Add("ProductID", _helper.TableUIDExists("Product", "Product", _uid));

@@ -74,20 +74,20 @@ namespace Galtalio.Content.Common
         //OPS2038
         private void uninstallUserCurricula()
         {
-            string n = "Curriculum";
+            string table = "Curriculum";
             string sqlDelete = "Delete from UserCurricula where CurriculumID = @CurriculumID";
 
             foreach (System.Xml.XmlNode node in this.curricula.DocumentElement.ChildNodes)
             {
-                string curriculumUID = node.SelectSingleNode(n + "UID").InnerText;
-                int curriculumID = _helper.TableUIDExists(n, n, curriculumUID);
+                string curriculumUID = node.SelectSingleNode(table + "UID").InnerText;
+                int curriculumID = _helper.TableUIDExists(table, table, curriculumUID);
 
                 // Curricula that were never installed give -1 and are skipped.
                 if (curriculumID > 0)
                 {
                     Hashtable curriculumHash = new Hashtable();
                     // The key has to match the @CurriculumID placeholder in the delete statement.
-                    curriculumHash.Add(n + "ID", curriculumID);                    
+                    curriculumHash.Add(table + "ID", curriculumID);                    
                     _helper.TableInsert(sqlDelete, curriculumHash);
                 }
             }
