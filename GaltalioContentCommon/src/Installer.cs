@@ -128,14 +128,14 @@ namespace Galtalio.Content.Common
 
             foreach (object[] result in results)
             {
-                string sqlUCRSelect = "Insert into UserCurricula (UserCurriculaUID,UserID,CurriculumID,AssignorID)  Values (@UserCurriculaUID, @UserID, @CurriculumID, @AssignorID);";
+                string sqlUCRInsert = "Insert into UserCurricula (UserCurriculaUID,UserID,CurriculumID,AssignorID)  Values (@UserCurriculaUID, @UserID, @CurriculumID, @AssignorID);";
                 curriculaHash.Clear();
                 curriculaHash.Add("UserCurriculaUID", Guid.NewGuid().ToString());
                 curriculaHash.Add("UserID", Convert.ToInt32(result[0]));
                 curriculaHash.Add("CurriculumID", curriculaID);
                 // Zero is written as the assignor for every automatic assignment.
                 curriculaHash.Add("AssignorID", 0);
-                _helper.TableInsert(sqlUCRSelect, curriculaHash);
+                _helper.TableInsert(sqlUCRInsert, curriculaHash);
             }
         }
 
