@@ -161,21 +161,21 @@ namespace Galtalio.Content.Common
 
         private object CommandExecuteScaler(SQLiteCommand cmd)
         {
-            object obj = null;
+            object result = null;
 
             if (cmd == null) throw new Exception("SQLiteCommand cmd is null");
 
             try
             {
                 cmd.Connection = _conn;
-                obj = cmd.ExecuteScalar();
+                result = cmd.ExecuteScalar();
                 cmd.Connection = null;
             }
             catch (Exception ex)
             {
                 throw new Exception(_conn.ConnectionString, ex);
             }
-            return obj;
+            return result;
         }
     }
 }
