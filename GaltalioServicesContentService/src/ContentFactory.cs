@@ -51,9 +51,9 @@ namespace Galtalio.Services.Content.Service
 			{
 				// Each manager must implement IDisposable, or the cast throws and the rest stay
 				// registered.
-				IContentManagable r = productManagers[key];
-				((IDisposable)r).Dispose();
-				r = null;
+				IContentManagable manager = productManagers[key];
+				((IDisposable)manager).Dispose();
+				manager = null;
 			}
 			productManagers.Clear();
 		}
