@@ -131,7 +131,7 @@ namespace Galtalio.Desktop.SCORM
 
                 while (dic.MoveNext())
                 {
-                    kv = (KeyValuePair<string, string>)dic.Current;
+                    kv = dic.Current;
 
                     entryNode = xml.CreateElement("entry", SCORMXmlNs);
                     XmlUtility.SetAttributeValue(entryNode, "code", kv.Key);

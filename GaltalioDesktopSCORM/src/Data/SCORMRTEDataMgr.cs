@@ -104,7 +104,7 @@ namespace Galtalio.Desktop.SCORM.Data
         // Columns are read in select-list order (SessionID, CurriculumID, ActivityID, XML,
         // CreatedDate, fullname). Keep that order when adding reads, since the reader uses
         // SequentialAccess.
-        reader = (SQLiteDataReader)cmd.ExecuteReader(CommandBehavior.SequentialAccess);
+        reader = cmd.ExecuteReader(CommandBehavior.SequentialAccess);
         if (reader.HasRows)
         {
           // Only the first row is used, which is the highest SessionID among the matches.
@@ -280,7 +280,7 @@ namespace Galtalio.Desktop.SCORM.Data
           cmd.Parameters.AddWithValue("@LessonStatus", lessonStatus);
 
 
-          reader = (SQLiteDataReader)cmd.ExecuteReader(CommandBehavior.SequentialAccess);
+          reader = cmd.ExecuteReader(CommandBehavior.SequentialAccess);
           if (reader.HasRows)
           {
             reader.Read();
@@ -540,7 +540,7 @@ namespace Galtalio.Desktop.SCORM.Data
         cmd.Parameters.AddWithValue("@ModuleID", moduleId);
 
 
-        reader = (SQLiteDataReader)cmd.ExecuteReader(CommandBehavior.SequentialAccess);
+        reader = cmd.ExecuteReader(CommandBehavior.SequentialAccess);
 
         // LoadXml discards the caller's previous content, so the document is rebuilt from scratch
         // on every call.
