@@ -732,7 +732,7 @@ namespace Galtalio.Desktop.SCORM.Data
       SQLiteConnection conn = null;
       SQLiteCommand cmd = null;
 
-      int testResultId = 0;
+      int interactionId = 0;
       String sql = "";
 
 
@@ -759,7 +759,7 @@ namespace Galtalio.Desktop.SCORM.Data
         cmd.Parameters.AddWithValue("@InteractionState", state);
 
         cmd.ExecuteNonQuery();
-        testResultId = Convert.ToInt32(conn.LastInsertRowId);
+        interactionId = Convert.ToInt32(conn.LastInsertRowId);
 
       }
       catch (Exception ex)
@@ -776,7 +776,7 @@ namespace Galtalio.Desktop.SCORM.Data
         conn = null;
       }
 
-      return testResultId;
+      return interactionId;
     }
     #endregion
 
