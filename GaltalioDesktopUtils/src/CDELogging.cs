@@ -39,8 +39,7 @@ namespace Galtalio.Desktop.Utils
                 xmlGenrtr.LoadXml("<logentry></logentry>");
                 xmlGenrtr.DocumentElement.SetAttribute("timestamp", String.Format("{0:G}", DateTime.Now));
                 xmlGenrtr.DocumentElement.SetAttribute("origin", who);
-                String err2 = " " + ex;
-                xmlGenrtr.DocumentElement.InnerText = err2;
+                xmlGenrtr.DocumentElement.InnerText = " " + ex;
 
                 w.WriteLine(xmlGenrtr.OuterXml);
             }
@@ -66,8 +65,7 @@ namespace Galtalio.Desktop.Utils
                 xmlGenrtr.LoadXml("<info></info>");
                 xmlGenrtr.DocumentElement.SetAttribute("timestamp", String.Format("{0:G}", DateTime.Now));
                 xmlGenrtr.DocumentElement.SetAttribute("origin", who);
-                String err2 = " " + ex;
-                xmlGenrtr.DocumentElement.InnerText = err2;
+                xmlGenrtr.DocumentElement.InnerText = " " + ex;
                 Logger.WriteEntry(xmlGenrtr.OuterXml, "Error");
             }
             finally
