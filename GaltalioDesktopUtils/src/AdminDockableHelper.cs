@@ -8,12 +8,12 @@ namespace Galtalio.Desktop.Utils
     {
         public static void AdjustSaveButton(XmlDocument localxml, Control button, int parentheight)
         {
-            XmlNode n;
-            n = localxml.SelectSingleNode("Toc/IAdminDockable/SaveButton");
-            button.Left = Convert.ToInt32(n.Attributes["Left"].Value);
-            button.Height = Convert.ToInt32(n.Attributes["Height"].Value);
-            button.Width = Convert.ToInt32(n.Attributes["Width"].Value);
-            button.Top = parentheight - button.Height - Convert.ToInt32(n.Attributes["Bottom"].Value);
+            XmlNode saveButtonNode;
+            saveButtonNode = localxml.SelectSingleNode("Toc/IAdminDockable/SaveButton");
+            button.Left = Convert.ToInt32(saveButtonNode.Attributes["Left"].Value);
+            button.Height = Convert.ToInt32(saveButtonNode.Attributes["Height"].Value);
+            button.Width = Convert.ToInt32(saveButtonNode.Attributes["Width"].Value);
+            button.Top = parentheight - button.Height - Convert.ToInt32(saveButtonNode.Attributes["Bottom"].Value);
         }
     }
 }
