@@ -38,7 +38,7 @@ namespace EvroRo
             _scormService.Dispose();
         }
 
-        public SCORMRTE12Service ScormRteService1
+        public SCORMRTE12Service ScormRteService
         {
             get
             {

@@ -49,7 +49,7 @@ namespace EvroRo
         {
             startCassini();
             _scriptWrap = new ScriptingObjectEX();
-            _scriptWrap.SCORMService = ScormFactory.Instance.ScormRteService1;
+            _scriptWrap.SCORMService = ScormFactory.Instance.ScormRteService;
         }
 
         //--------------------------
