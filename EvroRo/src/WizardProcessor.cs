@@ -198,8 +198,8 @@ namespace EvroRo
         /// </summary>
         private string checkUserNameActive(dsUsers ds, dsUsers.vwUsersRow activeUser)
         {
-            bool itsUnique = true;
-            int num = 0;
+            bool nameTaken = true;
+            int suffix = 0;
 
             // First initial plus last name, lowercased with apostrophes removed: "Sean" "O'Neil"
             // gives "soneil". An empty first name throws on the index.
@@ -209,7 +209,7 @@ namespace EvroRo
             string acct = proposedAcct;
 
             // The flag is true while a match exists; the loop ends when the candidate is free.
-            while (itsUnique)
+            while (nameTaken)
             {
                 // LIKE without wildcards works as a case-insensitive exact match here; a quote
                 // remaining in the name would break the filter.
@@ -218,9 +218,9 @@ namespace EvroRo
                 // Numbers are tried in order, so with "soneil" and "soneil1" taken the result is
                 // "soneil2".
                 if (rws.Length>0)
-                    acct = proposedAcct + (++num).ToString();
+                    acct = proposedAcct + (++suffix).ToString();
                 else
-                    itsUnique = false;
+                    nameTaken = false;
             }
 
             return acct;
