@@ -84,35 +84,35 @@ namespace EvroRo
 
                     // The zip is read from the stream that the dialog opens; the path is kept
                     // separately because the import re-opens the file by name.
-                    using (Ionic.Utils.Zip.ZipFile zipwriter = Ionic.Utils.Zip.ZipFile.Read(fDlg.OpenFile()))
+                    using (Ionic.Utils.Zip.ZipFile zip = Ionic.Utils.Zip.ZipFile.Read(fDlg.OpenFile()))
                     {
-                        using (Stream s1 = new MemoryStream())
+                        using (Stream manifestStream = new MemoryStream())
                         {
 
                             // The manifest must be at the root of the zip under this exact name. A
                             // manifest inside a subfolder is not found.
-                            if (!zipwriter.EntryFilenames.Contains("imsmanifest.xml"))
+                            if (!zip.EntryFilenames.Contains("imsmanifest.xml"))
                             {
                                 MessageBoxEX.Show("Unable to load course, it doesn't appear to be in the correct format.  Missing 'imsmanifest.xml'.", "Unable to load course!", MessageBoxButton.OK, MessageBoxImage.Error);
                                 return;
                             }
 
-                            zipwriter.Extract("imsmanifest.xml", s1);
+                            zip.Extract("imsmanifest.xml", manifestStream);
 
                             // Extract leaves the stream position at the end, so it is rewound
                             // before reading.
-                            s1.Seek(0, SeekOrigin.Begin);
+                            manifestStream.Seek(0, SeekOrigin.Begin);
 
-                            byte[] mdata = new byte[s1.Length];
-                            s1.Read(mdata, 0, mdata.Length);
+                            byte[] mdata = new byte[manifestStream.Length];
+                            manifestStream.Read(mdata, 0, mdata.Length);
                            
-                            s1.Seek(0, SeekOrigin.Begin);
+                            manifestStream.Seek(0, SeekOrigin.Begin);
 
 
 
                             // The manifest is decoded as UTF-8 unless a byte-order mark names
                             // another encoding; the mark itself is dropped.
-                            string imsmanifesttext = new StreamReader(s1).ReadToEnd();
+                            string imsmanifesttext = new StreamReader(manifestStream).ReadToEnd();
                             XElement imsmanifest = XElement.Parse(imsmanifesttext);
                             // Uses the "{namespace}" form so the string concatenations below build
                             // namespaced XNames for the manifest's default namespace.
@@ -133,7 +133,7 @@ namespace EvroRo
                             }
 
 
-                            s1.Close();
+                            manifestStream.Close();
 
                             // Import is enabled after any manifest that parses without error, even
                             // one with no organizations. The import then checks ScormCourse for
@@ -212,15 +212,15 @@ namespace EvroRo
                 // The module must point to a resource of type "webcontent" with the same
                 // identifier. If there is none, First throws InvalidOperationException and the
                 // caller's catch logs it, leaving the preview part-built.
-                XElement l = imsmanifest.Descendants(ns + "resource").Where(x => x.Attribute("identifier").Value == idref && x.Attribute("type").Value == "webcontent").First();
+                XElement resource = imsmanifest.Descendants(ns + "resource").Where(x => x.Attribute("identifier").Value == idref && x.Attribute("type").Value == "webcontent").First();
 
-                itemdetails += "HREF:\n" + l.Attribute("href").Value + "\n";
+                itemdetails += "HREF:\n" + resource.Attribute("href").Value + "\n";
 
 
                 // Element keeps the manifest node so the import can copy its ADLCP child elements
                 // as module properties. Width and Height are stored later through
                 // DDM_SetModuleDimensions.
-                TrainingPlanItem e = new TrainingPlanItem
+                TrainingPlanItem module = new TrainingPlanItem
                 {
                     ItemType = TrainingPlanItem.PlanItemType.Module,
                     Name = item.Element(ns + "title").Value,
@@ -229,17 +229,17 @@ namespace EvroRo
                     Width = 1002,
                     Height = 632,
                     Element = item,
-                    URL = l.Attribute("href").Value
+                    URL = resource.Attribute("href").Value
                 };
 
                 if (activity != null)
-                    activity.SubItems.Add(e);
+                    activity.SubItems.Add(module);
                 else
-                    parent.SubItems.Add(e);
+                    parent.SubItems.Add(module);
 
                 // Rows are added in manifest order, so each module row appears after the activity
                 // header it belongs to.
-                addModuleRow(e);
+                addModuleRow(module);
 
             }
         }
@@ -414,9 +414,9 @@ namespace EvroRo
                 }
 
                 string idref = item.Attribute("identifierref").Value;
-                XElement l = imsmanifest.Descendants(ns + "resource").Where(x => x.Attribute("identifier").Value == idref && x.Attribute("type").Value == "webcontent").First();
+                XElement resource = imsmanifest.Descendants(ns + "resource").Where(x => x.Attribute("identifier").Value == idref && x.Attribute("type").Value == "webcontent").First();
 
-                ret += "Href:  " + l.Attribute("href").Value + "\n";
+                ret += "Href:  " + resource.Attribute("href").Value + "\n";
             }
             else if (item.Name.LocalName == "item")
             {
@@ -452,9 +452,9 @@ namespace EvroRo
                 }
 
                 string idref = item.Attribute("identifierref").Value;
-                XElement l = imsmanifest.Descendants(ns + "resource").Where(x => x.Attribute("identifier").Value == idref && x.Attribute("type").Value == "webcontent").First();
+                XElement resource = imsmanifest.Descendants(ns + "resource").Where(x => x.Attribute("identifier").Value == idref && x.Attribute("type").Value == "webcontent").First();
 
-                TextBlock t1 = new TextBlock() { Text = "href:\n" + l.Attribute("href").Value, Margin = new Thickness(5) };
+                TextBlock t1 = new TextBlock() { Text = "href:\n" + resource.Attribute("href").Value, Margin = new Thickness(5) };
                 rowPanel.Children.Add(t1);
 
                 Border b = new Border();
@@ -595,12 +595,12 @@ namespace EvroRo
                 if (!Directory.Exists(packagepath))
                     Directory.CreateDirectory(packagepath);
 
-                using (Ionic.Utils.Zip.ZipFile zipwriter = Ionic.Utils.Zip.ZipFile.Read(scormCourseFullPath))
+                using (Ionic.Utils.Zip.ZipFile zip = Ionic.Utils.Zip.ZipFile.Read(scormCourseFullPath))
                 {
                     // Every entry is checked before anything is extracted. If one entry resolves
                     // outside the package folder, the import stops with nothing written from the
                     // zip.
-                    foreach (string entryName in zipwriter.EntryFilenames)
+                    foreach (string entryName in zip.EntryFilenames)
                     {
                         if (!isInsideFolder(packagepath, entryName))
                             throw new InvalidDataException("Course package entry '" + entryName + "' points outside of the package folder.");
@@ -608,7 +608,7 @@ namespace EvroRo
 
                     // The true argument overwrites existing files. The folder is new here, so that
                     // only matters for duplicate entry names.
-                    zipwriter.ExtractAll(packagepath, true);
+                    zip.ExtractAll(packagepath, true);
                 }
 
                 // The product uses the same GUID as the folder and the URL prefix, linking the
