@@ -291,7 +291,7 @@ namespace EvroRo
                 // throws, the original record is still there. An edit is always a new row plus a
                 // delete, never an in-place update.
                 if (editingRecord != null)
-                    DataMgrSqliteCTV.Instance.DDM_DeleteTrainingRecord((int)editingRecord.RecordID);
+                    DataMgrSqliteCTV.Instance.DDM_DeleteTrainingRecord(editingRecord.RecordID);
 
                 editingRecord = null;
                 popUpSaved.IsOpen = true;
@@ -332,7 +332,7 @@ namespace EvroRo
                 // With no record loaded, Delete deletes nothing but still raises
                 // EditComplete(false).
                 if (editingRecord != null)
-                    DataMgrSqliteCTV.Instance.DDM_DeleteTrainingRecord((int)editingRecord.RecordID);
+                    DataMgrSqliteCTV.Instance.DDM_DeleteTrainingRecord(editingRecord.RecordID);
 
                 if (EditComplete != null)
                     EditComplete(false);
