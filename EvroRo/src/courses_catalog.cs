@@ -70,7 +70,6 @@ namespace EvroRo
         /// </summary>
         private string ui_webBrowserCatalogHandshake(string xml)
         {
-            string retVal = "";
             this.Dispatcher.Invoke(new MethodInvoker(
             () =>
             {
@@ -78,7 +77,7 @@ namespace EvroRo
                 this.gridCatalog.RowDefinitions[0].Height = new GridLength(0);
                 this.webBrowserCatalog.IsEnabled = true;
             }));
-            return retVal;
+            return "";
         }
 
         private void buttonCatalog_Click(object sender, RoutedEventArgs e)
