@@ -28,7 +28,7 @@ namespace EvroRo.Data
         /// Returns rows for the given user between start and end, for printing certificates.
         /// </summary>
         void DDM_GetPrintCertView(DataTable results, DateTime start, DateTime end, Int32 userid);
-        void DDM_SetTrainingRecord(Int32 TraineeID, Int32 CompetentPerson, string Activity, string Description, string Location, Int32 Duration, string Score, DateTime CompletedDate, Int32 CreatorID);
+        void DDM_SetTrainingRecord(Int32 TraineeID, Int32 CompetentPersonID, string Activity, string Description, string Location, Int32 Duration, string Score, DateTime CompletedDate, Int32 CreatorID);
         void DDM_GetTrainingRecords(DataTable records, DateTime start, DateTime end, Int32 userid);
         void DDM_DeleteTrainingRecord(Int32 RecordID);
         IList<string> DDM_GetUniqueColumnInfo(string table, string column);
