@@ -105,9 +105,9 @@ namespace EvroRo
     {
       prepareLogin();
       // get a reference to our version label on the title bar from the window template
-      Object obj= this.Template.FindName("textBlockVersion", this);
-      if (obj != null)
-        textBlockVersion = (TextBlock)obj;
+      Object versionElement= this.Template.FindName("textBlockVersion", this);
+      if (versionElement != null)
+        textBlockVersion = (TextBlock)versionElement;
     }
     private void passwordBoxPswd_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
     {
