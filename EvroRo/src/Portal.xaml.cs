@@ -667,9 +667,9 @@ namespace EvroRo
                         // With a 1920-wide virtual screen, w = 1000 and l = 1500, the right edge
                         // would reach 2500, so l becomes 920.
                         l = l + w < (int)SystemParameters.VirtualScreenWidth ? l : (int)(SystemParameters.VirtualScreenWidth - w);
-                        l = l < 0 ? 0 : l;
+                        l = l < MIN_LEFT ? MIN_LEFT : l;
                         t = t + h < (int)SystemParameters.VirtualScreenHeight ? t : (int)(SystemParameters.VirtualScreenHeight - h);
-                        t = t < 0 ? 0 : t;
+                        t = t < MIN_TOP ? MIN_TOP : t;
                         // A window saved as minimized is restored as normal so it is not reopened
                         // out of sight.
                         s = (s == WindowState.Minimized ? WindowState.Normal : s);
