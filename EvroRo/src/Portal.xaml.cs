@@ -562,7 +562,7 @@ namespace EvroRo
 
             // A user with no permission rows gets no Administration tab; any row at all creates
             // the admin control.
-            if (((DataTable)ptable).Rows.Count < 1)
+            if (ptable.Rows.Count < 1)
             {
                 tabItemAdministration.Visibility = Visibility.Collapsed;
             }
