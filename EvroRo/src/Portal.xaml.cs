@@ -348,11 +348,11 @@ namespace EvroRo
                 DataMgrSqliteCTV.Instance.DDM_GetModules(modTable);
                 var modRows = modTable.Cast<DataSetLessonPlan.ModulesRow>();
 
-                var module_n = modRows.Where(m => m.ModuleID == module.ModuleID).FirstOrDefault();
-                if (module_n != null)
+                var moduleRow = modRows.Where(m => m.ModuleID == module.ModuleID).FirstOrDefault();
+                if (moduleRow != null)
                 {
-                    width = module_n.Width;
-                    height = module_n.Height;
+                    width = moduleRow.Width;
+                    height = moduleRow.Height;
                 }
 
                 URL = WebFactory.Instance.URL + 
@@ -1117,14 +1117,14 @@ namespace EvroRo
                 //
                 // Remove installation metadata (for installer), for non-existing packages.
                 //
-                var missingCost = component
+                var missingContent = component
                     .Where(C => 
                         C.Element("Type").Value == "CONTENT" && 
                         products.Select(P => P.ProductUID.ToLower()).Contains(C.Element("UID").Value.ToLower()) == false
                     ).ToList();
 
                 var changed = false;
-                foreach (var mc in missingCost)
+                foreach (var mc in missingContent)
                 {
                     var pVersion = mc.Element("Version");
                     var sVersion = mc.Element("Version").Value;
