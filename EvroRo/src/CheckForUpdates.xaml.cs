@@ -324,16 +324,16 @@ namespace EvroRo
 					openDlg.CheckFileExists = true;
 					openDlg.Multiselect = false;
 
-					System.Windows.Forms.DialogResult rslt2 = openDlg.ShowDialog();
+					System.Windows.Forms.DialogResult openResult = openDlg.ShowDialog();
 
-					if (rslt2 == System.Windows.Forms.DialogResult.OK)
+					if (openResult == System.Windows.Forms.DialogResult.OK)
 					{
-						MessageBoxResult rslt3 = MessageBoxEX.Show("The database will be replaced and the Training Viewer will be closed automatically. When you start the Training Viewer up again it will be using the imported training database. \n\nDo you still want to proceed?"
+						MessageBoxResult confirmResult = MessageBoxEX.Show("The database will be replaced and the Training Viewer will be closed automatically. When you start the Training Viewer up again it will be using the imported training database. \n\nDo you still want to proceed?"
 							, "Proceed with Import?"
 							, MessageBoxButton.YesNo
 							, MessageBoxImage.Question);
 
-						if (rslt3 == MessageBoxResult.Yes)
+						if (confirmResult == MessageBoxResult.Yes)
 						{
 							// Before overwriting, the current database is zipped next to itself
 							// with the date appended to its path, so a failed or unwanted import
@@ -538,38 +538,38 @@ namespace EvroRo
 
 			#region Database
 
-			ListBoxItem lbi1 = new ListBoxItem();
+			ListBoxItem item = new ListBoxItem();
 
 			UpdatesHeaderRow secHdr = new UpdatesHeaderRow();
 			secHdr.lblHeader.Content = "Training Database";
 			secHdr.imageIcon.Source = (this.FindResource("imageBackup") as Image).Source;
 
-			lbi1.Content = secHdr;
-			lbi1.Style = (this.FindResource("ListBoxItemLicense") as Style);
-			lbi1.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Stretch;
-			lbi1.VerticalContentAlignment = System.Windows.VerticalAlignment.Stretch;
+			item.Content = secHdr;
+			item.Style = (this.FindResource("ListBoxItemLicense") as Style);
+			item.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Stretch;
+			item.VerticalContentAlignment = System.Windows.VerticalAlignment.Stretch;
 
-			ComponentItems.Add(lbi1);
+			ComponentItems.Add(item);
 
-			lbi1 = createBackupDBListBoxItem();
-			ComponentItems.Add(lbi1);
+			item = createBackupDBListBoxItem();
+			ComponentItems.Add(item);
 
 			if (allowDBImport)
 			{
-				lbi1 = createImportDBListBoxItem();
-				ComponentItems.Add(lbi1);
+				item = createImportDBListBoxItem();
+				ComponentItems.Add(item);
 			}
 			#endregion
 
 			#region InstalledComponents
 
-			lbi1 = new ListBoxItem();
-			lbi1.Content = new InstalledComponentsHeaderRow();
-			lbi1.Style = (this.FindResource("ListBoxItemLicense") as Style);
-			lbi1.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Stretch;
-			lbi1.VerticalContentAlignment = System.Windows.VerticalAlignment.Stretch;
+			item = new ListBoxItem();
+			item.Content = new InstalledComponentsHeaderRow();
+			item.Style = (this.FindResource("ListBoxItemLicense") as Style);
+			item.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Stretch;
+			item.VerticalContentAlignment = System.Windows.VerticalAlignment.Stretch;
 
-			ComponentItems.Add(lbi1);
+			ComponentItems.Add(item);
 
 			XElement doc = XElement.Load(System.IO.Path.Combine(Portal.thisPortal.InstallPath, @"Manifest.xml"));
 
@@ -605,16 +605,16 @@ namespace EvroRo
 
 			#region Updates
 
-			lbi1 = new ListBoxItem();
-			lbi1.Content = new UpdatesHeaderRow();
-			lbi1.Style = (this.FindResource("ListBoxItemLicense") as Style);
-			lbi1.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Stretch;
-			lbi1.VerticalContentAlignment = System.Windows.VerticalAlignment.Stretch;
+			item = new ListBoxItem();
+			item.Content = new UpdatesHeaderRow();
+			item.Style = (this.FindResource("ListBoxItemLicense") as Style);
+			item.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Stretch;
+			item.VerticalContentAlignment = System.Windows.VerticalAlignment.Stretch;
 
-			ComponentItems.Add(lbi1);
+			ComponentItems.Add(item);
 
-			lbi1 = createCheckUpdateListBoxItem();
-			ComponentItems.Add(lbi1);
+			item = createCheckUpdateListBoxItem();
+			ComponentItems.Add(item);
 
 
 			// Need to fill list with active ITransferJobs.
