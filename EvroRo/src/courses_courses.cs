@@ -101,12 +101,12 @@ namespace EvroRo
                     PackageRow pr = border.Child as PackageRow;
                     if (pr != null)
                     {
-                        ITransferJob j = PackageTransferMgr.GetJob(pr.PackageUID);
-                        if (j != null)
+                        ITransferJob job = PackageTransferMgr.GetJob(pr.PackageUID);
+                        if (job != null)
                         {
-                            pr.JobState = j.State;
-                            pr.JobProgress = j.Progress;
-                            pr.JobError = j.ErrorText;
+                            pr.JobState = job.State;
+                            pr.JobProgress = job.Progress;
+                            pr.JobError = job.ErrorText;
                             pr.UpdateState();
                         }
                         else
