@@ -28,14 +28,14 @@ namespace EvroRo
         /// </summary>
         public static void Show(string zipfile)
         {
-            PreparePackage pp = new PreparePackage();
-            pp.zipFile = zipfile;
-            var p = Portal.thisPortal;
-            pp.Top = p.Top + 30;
-            pp.Left = p.Left + 10;
-            pp.Width = p.Width - 20;
-            pp.Height = p.Height - 40;
-            pp.ShowDialog();
+            PreparePackage preparePackage = new PreparePackage();
+            preparePackage.zipFile = zipfile;
+            var portal = Portal.thisPortal;
+            preparePackage.Top = portal.Top + 30;
+            preparePackage.Left = portal.Left + 10;
+            preparePackage.Width = portal.Width - 20;
+            preparePackage.Height = portal.Height - 40;
+            preparePackage.ShowDialog();
         }
 
         Process downloaderexe;
